@@ -56,7 +56,7 @@ public class PlayerDataContainer
         }
     }
 
-    public IObservable<string> dataIdAsObservable {
+    public UniRx.IObservable<string> dataIdAsObservable {
         get {
             return mDataId;
         }
@@ -346,7 +346,7 @@ public class PlayerDataContainer
         return n > 0;
     }
 
-    public IObservable<bool> GetItemUnlocked(string itemId)
+    public UniRx.IObservable<bool> GetItemUnlocked(string itemId)
     {
         if (string.IsNullOrEmpty(itemId)) {
             return Observable.Return(false);
@@ -528,7 +528,7 @@ public class PlayerDataContainer
         return Math.Max(n, 0);
     }
 
-    public IObservable<int> GetStackableItemCountAsObservable(string itemId)
+    public UniRx.IObservable<int> GetStackableItemCountAsObservable(string itemId)
     {
         if (string.IsNullOrEmpty(itemId) || itemId[0] != '$') {
             return Observable.Return(0);
@@ -605,7 +605,7 @@ public class PlayerDataContainer
         return balance;
     }
     
-    public IObservable<long> GetBalance(string key)
+    public UniRx.IObservable<long> GetBalance(string key)
     {
         if (string.IsNullOrEmpty(key)) {
             return Observable.Empty<long>();

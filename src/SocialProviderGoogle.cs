@@ -68,7 +68,7 @@ public class SocialProviderGoogle : ISocialProvider
 		PlayGamesPlatform.Instance.SignOut();
 	}
 	
-	public IObservable<bool> UnlockAchievement(SocialData.SocialId id)
+	public UniRx.IObservable<bool> UnlockAchievement(SocialData.SocialId id)
 	{
 		// A missing id or an id with no Play Games value completes with no value at all, which
 		// callers can tell apart from a false result.
@@ -111,7 +111,7 @@ public class SocialProviderGoogle : ISocialProvider
 		return pResult;
 	}
 
-	public IObservable<bool> ReportScore(SocialData.SocialId id, long score)
+	public UniRx.IObservable<bool> ReportScore(SocialData.SocialId id, long score)
 	{
 		if (id == null || string.IsNullOrEmpty(id.gpgId))
 		{

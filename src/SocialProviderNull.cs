@@ -37,12 +37,12 @@ public class SocialProviderNull : ISocialProvider
 
 	}
 	
-	public IObservable<bool> UnlockAchievement(SocialData.SocialId id)
+	public UniRx.IObservable<bool> UnlockAchievement(SocialData.SocialId id)
 	{
 		return Observable.Empty<bool>();
 	}
 
-	public IObservable<bool> ReportScore(SocialData.SocialId id, long score)
+	public UniRx.IObservable<bool> ReportScore(SocialData.SocialId id, long score)
 	{
 		return Observable.Empty<bool>();
 	}

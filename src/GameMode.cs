@@ -1,0 +1,6 @@
+public enum GameMode {
+	Default,
+	Classic,
+	Crash,
+	MostDamage,
+}

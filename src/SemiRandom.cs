@@ -1,0 +1,6 @@
+/// <summary>
+/// Seeds are drawn from 0 up to, not including, MaxSeed.
+/// </summary>
+public static class SemiRandom {
+	public const int MaxSeed = int.MaxValue;
+}
