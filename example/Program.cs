@@ -123,7 +123,7 @@ public static class Program
 	}
 
 	static string Vec(Vector3 v) {
-		return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", v.x, v.y, v.z);
+		return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", v.x + 0f, v.y + 0f, v.z + 0f);
 	}
 
 	static void Show(string name) {

@@ -263,7 +263,7 @@ public class Car : MonoBehaviour {
 		if (mCrashed) {
 			return;
 		}
-		mCrashed = true; Debug.Log("DBG crash " + name + " reason " + reason + " pos " + transform.position + " lane " + mLane);
+		mCrashed = true;
 		mChangingLane = 0;
 		spinning = false;
 
@@ -324,10 +324,11 @@ public class Car : MonoBehaviour {
 			AddDamage();
 		}
 
+		// A car right at the centre has no direction to be thrown in.
 		Vector3 away = transform.position - centre;
 		away.y = 0f;
-		if (rigidbody != null) {
-			rigidbody.velocity += ((away.sqrMagnitude > 0.01f) ? away.normalized : transform.forward) * force;
+		if (rigidbody != null && away.sqrMagnitude > 0.01f) {
+			rigidbody.velocity += away.normalized * force;
 		}
 	}
 
