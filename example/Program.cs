@@ -151,6 +151,9 @@ public static class Program
 		if (c is Checkbox box) {
 			return name + (box.Checked ? "(checked)" : "(unchecked)");
 		}
+		if (c is RawTiledImage img && img.LastVertices != null) {
+			return name + "(" + string.Join(" ", img.LastVertices.Select(v => Vec(v.position) + "uv" + Vec(v.uv0))) + ")";
+		}
 		if (c is AudioSource a && a.isPlaying) {
 			return name + "(playing " + a.clip.name + ")";
 		}

@@ -53,10 +53,13 @@ public static class SceneBuilder
 		Prefab(scene.pools);
 		scene.store = Make("Store", sceneGo, StoreLook);
 		int[] coins = { 0, 2000, 6000, 30000, 90000, 200000 };
+		// The items' intro lifts each onto its shelf, 1 up; AnimationFrame poses them at its end.
+		AnimationClip intro = AnimClip("StoreItemIntro", 1f);
+		intro.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, 1f, 1f));
 		for (int i = 0; i < GameScene.inAppProducts.Length; i++) {
 			GameObject item = Make("StoreItem" + i, scene.store, new Vector3(i * 6f - 15f, 0f, 0f));
 			Mesh(item, Mat("StoreItem", Color.yellow));
-			Add<Animation>(item).clip = AnimClip("StoreItemIntro", 1f);
+			Add<Animation>(item).clip = intro;
 			Add<AnimationFrame>(item);
 			StoreItem storeItem = Add<StoreItem>(item);
 			storeItem.itemId = GameScene.inAppProducts[i];
@@ -217,7 +220,9 @@ public static class SceneBuilder
 		over.gameOverCanvas = canvas;
 		Add<CanvasGroup>(canvasGo);
 		GamePanel panel = Add<GamePanel>(canvasGo);
+		// The canvas animates on real time, as game time stands still under the game-over TimeLock.
 		Add<Animator>(canvasGo, a => {
+			a.updateMode = AnimatorUpdateMode.UnscaledTime;
 			a.AddState("PanelShow", AnimClip("PanelShow", 0.5f, "OnShownAnimationCompleted"));
 			a.AddState("PanelHide", AnimClip("PanelHide", 0.4f, "Disable"));
 		});
@@ -227,7 +232,7 @@ public static class SceneBuilder
 		UiText("TotalDamageCaption", canvasGo, "Total damage");
 		canvas.totalDamageLabel = UiText("TotalDamageLabel", canvasGo, "0 $");
 		GameObject bottom = Ui("BottomPanel", canvasGo, 1280f, 160f);
-		panel.bottomPanelAnimator = Add<Animator>(bottom, a => { a.AddState("BottomPanelFadeIn", AnimClip("BottomPanelFadeIn", 0.3f)); a.enabled = false; });
+		panel.bottomPanelAnimator = Add<Animator>(bottom, a => { a.AddState("BottomPanelFadeIn", AnimClip("BottomPanelFadeIn", 0.3f)); a.updateMode = AnimatorUpdateMode.UnscaledTime; a.enabled = false; });
 		UiButton("HomeButton", bottom, canvas.HomeBtnClick);
 		UiButton("PlayButton", bottom, canvas.PlayBtnClick);
 		UiButton("StatsButton", bottom, canvas.StatsBtnClick);

@@ -255,6 +255,13 @@ public class Autobahn : MonoBehaviour
 
         UnblockLane(lane);
 
+        // The best distance is marked on the road; passing it shows the label's "NEW BEST!".
+        long best = PlayerData.Instance.Best.ValueLong;
+        if (best > 0)
+        {
+            mLabels.Add(new AutobahnLabel(best, "BEST"));
+        }
+
         //Set road extra back to zero because the pixel crash mode will not use it.
         //It looks nicer without it, because we want to start with all obstacles next to the player.
         if (mPlayerCar.GetComponent<PlayerCar>().crashGameMode)

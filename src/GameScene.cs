@@ -244,6 +244,7 @@ public class GameScene : MonoBehaviour
 			return;
 		}
         msAdBusy = true;
+        Advertisement.Show(null, new ShowOptions { resultCallback = result => { msAdBusy = false; msLastAdShown = Time.realtimeSinceStartup; } });
 	}
 
     public static void CacheInterstitial() {

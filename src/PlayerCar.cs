@@ -494,6 +494,7 @@ public class PlayerCar : MonoBehaviour {
 					maxScore = curScore;
 					PlayerData.Instance.BestCrash.Value = maxScore;
 				}
+				UpdateStats();
 				
 				// A metadata failure is logged so the game-over flow still completes.
 				try {

@@ -66,7 +66,7 @@ namespace GooglePlayGames
 			bool ok = !FailNextSignIn;
 			FailNextSignIn = false;
 			mLocalUser.mAuthenticated = mLocalUser.mAuthenticated || ok;
-			Console.WriteLine(ok ? "[gpg] signed in as " + mLocalUser.userName : "[gpg] sign-in failed");
+			Console.WriteLine(ok ? "[gpg] signed in as " + mLocalUser.userName + (silent ? " (silently)" : "") : "[gpg] sign-in failed");
 			if (callback != null) {
 				callback(ok);
 			}

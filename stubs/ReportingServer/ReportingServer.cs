@@ -34,7 +34,9 @@ public static class ReportingServer
 		msListener = new HttpListener();
 		msListener.Prefixes.Add(url);
 		msListener.Start();
-		Listen(msListener);
+		// Off the caller's synchronization context, so a test host does not wait on the endless loop.
+		HttpListener listener = msListener;
+		System.Threading.Tasks.Task.Run(() => Listen(listener));
 		return url;
 	}
 

@@ -71,7 +71,7 @@ namespace UnityEngine {
 			Coroutine.StepAll();
 			Step(() => Animation.StepAll(Time.deltaTime));
 			Step(() => Animator.StepAll(Time.deltaTime));
-			Step(() => AudioSource.StepAll(Time.deltaTime));
+			Step(() => AudioSource.StepAll(Time.unscaledDeltaTime)); // audio plays on whatever timeScale is, as Unity
 			Broadcast("LateUpdate");
 			Step(GUI.BeginFrame);
 			Broadcast("OnGUI");

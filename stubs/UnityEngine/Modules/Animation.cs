@@ -1,5 +1,6 @@
 // Stands in for Unity's animation module (legacy Animation, Animator, AnimationClip, AnimationState,
-// AnimationEvent): nothing moves; clips run for their length and send their events as messages.
+// AnimationEvent, AnimationCurve): clips run for their length, pose their localPosition curves and send
+// their events as messages.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -20,8 +21,23 @@ namespace UnityEngine {
 			mEvents.Add(evt);
 		}
 
-		// A clip has no curves here, so posing an object at a time changes nothing (and sends no events).
-		public void SampleAnimation(GameObject go, float time) {}
+		private List<(string path, string property, AnimationCurve curve)> mCurves = new List<(string, string, AnimationCurve)>();
+
+		// Transform curves of "localPosition.x|y|z" of the object at relativePath ("" = the animated object).
+		public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve) {
+			mCurves.Add((relativePath, propertyName, curve));
+		}
+
+		// Poses the object at that time of the clip (sends no events).
+		public void SampleAnimation(GameObject go, float time) {
+			foreach (var c in mCurves) {
+				Transform t = c.path.Length == 0 ? go.transform : go.transform.Find(c.path);
+				Vector3 p = t.localPosition;
+				float v = c.curve.Evaluate(time);
+				if (c.property.EndsWith("x")) p.x = v; else if (c.property.EndsWith("y")) p.y = v; else p.z = v;
+				t.localPosition = p;
+			}
+		}
 
 		// Events in (from, to], or [from, to] on the first step of a play, go to the owner's object.
 		internal void SendEvents(Component owner, float from, float to, bool first) {
@@ -30,6 +46,19 @@ namespace UnityEngine {
 					owner.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
 				}
 			}
+		}
+	}
+
+	// Only straight curves (Linear) are made, so Evaluate interpolates, held at the end values.
+	public class AnimationCurve {
+		private float mTimeStart, mValueStart, mTimeEnd, mValueEnd;
+
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
+			return new AnimationCurve { mTimeStart = timeStart, mValueStart = valueStart, mTimeEnd = timeEnd, mValueEnd = valueEnd };
+		}
+
+		public float Evaluate(float time) {
+			return Mathf.Lerp(mValueStart, mValueEnd, Mathf.InverseLerp(mTimeStart, mTimeEnd, time));
 		}
 	}
 
@@ -52,6 +81,7 @@ namespace UnityEngine {
 		internal bool Step(Component owner, float dt) {
 			float from = time;
 			time = Mathf.Min(time + dt * speed, clip.length);
+			clip.SampleAnimation(owner.gameObject, time);
 			clip.SendEvents(owner, from, time, mFirst);
 			mFirst = false;
 			return time >= clip.length;
@@ -101,10 +131,13 @@ namespace UnityEngine {
 		}
 	}
 
+	public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
+
 	// States are registered by the host (AddState); the first one is the default state, played whenever
 	// the animator becomes enabled. A state that reaches its end stays there.
 	public class Animator : Behaviour {
 		public float speed = 1f;
+		public AnimatorUpdateMode updateMode;
 
 		[SerializeField]
 		private List<string> mStateNames = new List<string>();
@@ -148,7 +181,7 @@ namespace UnityEngine {
 				}
 				a.mStep = msStep;
 				if (a.mCurrent != null) {
-					a.mCurrent.Step(a, dt * a.speed);
+					a.mCurrent.Step(a, (a.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : dt) * a.speed);
 				}
 			}
 		}
