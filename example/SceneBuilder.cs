@@ -142,7 +142,7 @@ public static class SceneBuilder
 		menu.carPark = Make("CarPark", go, new Vector3(12f, 0f, -60f));
 		Explosion crashExplosion = ExplosionPrefab("CrashExplosion", 30f, 45f);
 		string[] models = { "Coupe", "CopCar", "Pickup", "IceTruck", "Tank" };
-		int[] prices = { 0, 2000, 5000, 10000, 25000 };
+		int[] prices = { 0, 500, 5000, 10000, 25000 };
 		Color[] colors = { Color.red, Color.blue, Color.white, new Color(0.6f, 0.9f, 1f, 1f), Color.green };
 		for (int i = 0; i < models.Length; i++) {
 			PlayerCar car = PlayerCarPrefab(models[i], prices[i], colors[i], sfx, crashClips, explosion, crashExplosion);
@@ -322,8 +322,8 @@ public static class SceneBuilder
 		GameObject body = Make("Body", go);
 		Mesh(body, pc.material);
 		Add<MaterialChanger>(body, m => {
-			m.materialNames.AddRange(new[] { "Red", "Blue", "Yellow", "Black" });
-			m.materials.AddRange(new[] { Mat("Red", Color.red), Mat("Blue", Color.blue), Mat("Yellow", Color.yellow), Mat("Black", Color.black) });
+			m.materialNames.AddRange(new[] { model, "Blue", "Yellow", "Black" });
+			m.materials.AddRange(new[] { pc.material, Mat("Blue", Color.blue), Mat("Yellow", Color.yellow), Mat("Black", Color.black) });
 		});
 		if (model == "Pickup") {
 			Add<Pickup>(go).crashExplosion = crashExplosion;

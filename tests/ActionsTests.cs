@@ -7,43 +7,46 @@ using Xunit;
 // Car actions, the rewarded offer, the game-over and pause menus and the ads around them, through the example's scene.
 public class ActionsTests
 {
-	static PlayerCar Player { get { return PlayerCar.active; } }
+	static PlayerCar Player => PlayerCar.active;
 
-	static void Until(Func<bool> done, int frames = 3000)
-	{
-		for (int i = 0; i < frames && !done(); i++) {
-			Program.Frames(1);
-		}
+	// The traffic is random: a fixed seed makes a failure repeatable.
+	public ActionsTests() => UnityEngine.Random.seed = 1;
+
+	static void Until(Func<bool> done, int frames = 3000) {
+		for (int i = 0; i < frames && !done(); i++) Program.Frames(1);
 		Assert.True(done());
 	}
 
-	// The example's scene with that car bought with coins and chosen, as the garage leaves it.
-	static void BootWith(string model)
-	{
-		string folder = TestEnv.Fresh();
-		PlayerData.Instance.Coins.CreditAmount(30000);
-		Assert.True(PlayerData.Instance.UnlockItemWithCoins(model, 10000));
-		PlayerVault.SetString("CarModel", model);
-		SceneBuilder.Boot(folder);
-		Program.Frames(30);
+	// The example's scene, with that car bought with coins and chosen as the garage leaves it, racing from the main menu.
+	static void BootAndRace(string model = null) {
+		if (model == null) {
+			TestEnv.Boot();
+		} else {
+			string folder = TestEnv.Fresh();
+			PlayerData.Instance.Coins.CreditAmount(30000);
+			Assert.True(PlayerData.Instance.UnlockItemWithCoins(model, 10000));
+			PlayerVault.SetString("CarModel", model);
+			SceneBuilder.Boot(folder);
+			Program.Frames(30);
+		}
+		Race();
 	}
 
 	// From the menu (or the queued start) until the car drives on the road.
-	static void Race()
-	{
-		if (!MainMenu.Instance.GameStarted) {
-			Program.Run("tap TapToRace");
-		}
+	static void Race() {
+		if (!MainMenu.Instance.GameStarted) Program.Run("tap TapToRace");
 		Until(() => Player.car.Autobahn != null && Player.car.BahnPosition > 0f);
 	}
 
-	static void ToEnd()
-	{
-		Until(() => GameOverMenu.Instance.visible || RewardedVideoCanvas.Instance.visible);
+	static void Do(string command, int frames = 0) {
+		Program.Run(command);
+		Program.Frames(frames);
 	}
 
-	static string Output(Action run)
-	{
+	static void ToEnd() => Until(() => GameOverMenu.Instance.visible || RewardedVideoCanvas.Instance.visible);
+
+	// What the console shows while it runs.
+	static string Output(Action run) {
 		TextWriter console = Console.Out;
 		StringWriter w = new StringWriter();
 		Console.SetOut(w);
@@ -51,102 +54,82 @@ public class ActionsTests
 		return w.ToString();
 	}
 
-	static bool Near(Car c, float d)
-	{
-		return c != Player.car && (c.transform.position - Player.transform.position).magnitude < d;
-	}
+	static int Live(string name) => Engine.Find(name).Count();
 
 	// Jobs
 
 	[Fact]
-	public void PickupDetonatesItselfWreckingAndThrowingTheTrafficAround()
-	{
-		BootWith("Pickup");
-		Race();
-		Car victim = null;
+	public void PickupDetonatesItselfWreckingAndThrowingTheTrafficAround() {
+		BootAndRace("Pickup");
 		// A driving car in another lane, so the blast throws it sideways (the road runs along z).
-		Until(() => (victim = Car.OnRoad.FirstOrDefault(c => Near(c, 20f) && !c.HasCrashed && c.Lane != Player.car.Lane)) != null);
+		Car victim = null;
+		Until(() => (victim = Car.OnRoad.FirstOrDefault(c => c != Player.car && !c.HasCrashed && c.Lane != Player.car.Lane
+			&& (c.transform.position - Player.transform.position).magnitude < 25f)) != null);
 		float side = victim.transform.position.x - Player.transform.position.x;
 		Program.Run("swipe up");
 		Assert.True(Player.car.HasCrashed && victim.HasCrashed);
 		Assert.True(Player.damageCaused >= victim.damage);
 		Assert.True(victim.rigidbody.velocity.x * side > 0f);
-		Assert.Single(Engine.Find("CrashExplosion(Clone)"));
+		Assert.Equal(1, Live("CrashExplosion(Clone)"));
 		Program.Frames(90);
-		Assert.Empty(Engine.Find("CrashExplosion(Clone)"));
+		Assert.Equal(0, Live("CrashExplosion(Clone)"));
 	}
 
 	[Fact]
-	public void AfterACrashReturnUsesOneDynamiteForAnExplosion()
-	{
-		TestEnv.Boot();
-		Race();
+	public void AfterACrashReturnUsesOneDynamiteForAnExplosion() {
+		BootAndRace();
 		Until(() => Player.car.HasCrashed);
 		float damage = Player.damageCaused;
-		Program.Run("key Return");
-		Program.Frames(2);
+		Do("key Return", 2);
 		Assert.Equal(2, PlayerData.Instance.Dynamite.Count);
-		Assert.Single(Engine.Find("Explosion(Clone)"));
+		Assert.Equal(1, Live("Explosion(Clone)"));
 		Assert.True(Player.damageCaused > damage);
+		Program.Frames(90);
+		Assert.Equal(0, Live("Explosion(Clone)"));
 	}
 
 	[Fact]
-	public void IceTruckJumpsSpinningOverTheTraffic()
-	{
-		BootWith("IceTruck");
-		Race();
-		Program.Run("key Space");
-		Program.Frames(15);
-		Assert.True(Player.car.spinning);
-		Assert.True(Player.transform.position.y > 2f);
+	public void IceTruckJumpsSpinningOverTheTraffic() {
+		BootAndRace("IceTruck");
+		// Right behind the next car of its lane, close to crashing into it.
+		Car next = null;
+		Until(() => (next = Player.car.Autobahn.GetLane(Player.car.Lane).GetNextCar(Player.car.BahnPosition)) != null
+			&& next.BahnPosition - next.length * 0.5f - Player.car.BahnPosition - Player.car.length * 0.5f < 3f);
+		Do("key Space", 15);
+		Assert.True(Player.car.spinning && Player.transform.position.y > 2f);
+		Assert.True(Player.car.BahnPosition + Player.car.length * 0.5f > next.BahnPosition - next.length * 0.5f);
+		Assert.False(Player.car.HasCrashed || next.HasCrashed);
 		Program.Frames(30);
 		Assert.False(Player.car.spinning);
 	}
 
 	// The second game offers the video (the counters' default); watched, the rocket strike comes before game over.
-	[Fact]
-	public void AWatchedVideoBringsTheRocketStrikeThenGameOver()
-	{
-		TestEnv.Boot();
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void AnAcceptedOfferBringsTheRocketStrikeADeclinedOneGameOverAtOnce(bool accept) {
+		BootAndRace();
 		PlayerPrefs.SetInt("RewardOfferCur", 1);
-		Race();
 		ToEnd();
 		Assert.True(RewardedVideoCanvas.Instance.visible);
 		float damage = Player.damageCaused;
-		Program.Run("button AcceptButton");
+		Program.Run(accept ? "button AcceptButton" : "button DeclineButton");
 		Assert.False(RewardedVideoCanvas.Instance.visible);
-		Assert.Single(Engine.Find("RocketStrike(Clone)"));
+		Assert.Equal(accept ? 1 : 0, Live("RocketStrike(Clone)"));
 		Until(() => GameOverMenu.Instance.visible);
-		Assert.Empty(Engine.Find("RocketStrike(Clone)"));
-		Assert.True(Player.damageCaused > damage);
-	}
-
-	[Fact]
-	public void ADeclinedOfferHidesAndGameOverFollows()
-	{
-		TestEnv.Boot();
-		PlayerPrefs.SetInt("RewardOfferCur", 1);
-		Race();
-		ToEnd();
-		Program.Run("button DeclineButton");
-		Program.Frames(1);
-		Assert.False(RewardedVideoCanvas.Instance.visible);
-		Assert.True(GameOverMenu.Instance.visible);
-		Assert.Empty(Engine.Find("RocketStrike(Clone)"));
+		Assert.Equal(0, Live("RocketStrike(Clone)"));
+		Assert.True(!accept || Player.damageCaused > damage);
 	}
 
 	[Theory]
 	[InlineData("HomeButton", false)]
 	[InlineData("PlayButton", true)]
-	public void GameOverHomeAndPlayReloadTheLevelWithTimeRunning(string button, bool racing)
-	{
-		TestEnv.Boot();
-		Race();
+	public void GameOverHomeAndPlayReloadTheLevelWithTimeRunning(string button, bool racing) {
+		BootAndRace();
 		ToEnd();
 		MainMenu menu = MainMenu.Instance;
 		Assert.Equal(0f, Time.timeScale);
-		Program.Run("button " + button);
-		Program.Frames(20);
+		Do("button " + button, 20);
 		Assert.NotSame(menu, MainMenu.Instance);
 		Assert.Equal(racing, MainMenu.Instance.GameStarted);
 		Assert.False(GameOverMenu.Instance.visible);
@@ -154,12 +137,10 @@ public class ActionsTests
 	}
 
 	[Fact]
-	public void TheShownGameOverAsksForAReviewAndKeepsTheAnswer()
-	{
-		TestEnv.Boot();
+	public void TheShownGameOverAsksForAReviewAndKeepsTheAnswer() {
+		BootAndRace();
 		PlayerPrefs.SetInt("ReviewLaunches", 2);
 		PlayerPrefs.SetString("ReviewFirstLaunch", (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 72 * 3600).ToString());
-		Race();
 		ToEnd();
 		Assert.Null(NativeDialogs.Open);
 		Program.Frames(20);
@@ -169,75 +150,57 @@ public class ActionsTests
 	}
 
 	[Fact]
-	public void PauseStopsGameTimeContinueRunsItAndHomeEndsTheRace()
-	{
-		TestEnv.Boot();
-		Race();
-		Program.Run("click 48 672");
-		Program.Frames(20);
+	public void PauseStopsGameTimeContinueRunsItAndHomeEndsTheRace() {
+		BootAndRace();
+		Do("click 48 672", 20);
 		Vector3 at = Player.transform.position;
 		Program.Frames(20);
 		Assert.True(PauseMenu.Instance.visible);
 		Assert.Equal(at, Player.transform.position);
-		Program.Run("click 940 595");
-		Program.Frames(20);
+		Do("click 940 595", 20);
 		Assert.False(PauseMenu.Instance.visible);
 		Assert.NotEqual(at, Player.transform.position);
 
 		MainMenu menu = MainMenu.Instance;
-		Program.Run("key Escape");
-		Program.Frames(20);
-		Program.Run("click 172 595");
-		Program.Frames(20);
+		Do("key Escape", 20);
+		Do("click 172 595", 20);
 		Assert.NotSame(menu, MainMenu.Instance);
 		Assert.False(MainMenu.Instance.GameStarted);
 		Assert.Equal(1f, Time.timeScale);
 	}
 
 	[Fact]
-	public void GoingHomeShowsAnInterstitial()
-	{
-		TestEnv.Boot();
-		Race();
+	public void GoingHomeShowsAnInterstitial() {
+		BootAndRace();
 		ToEnd();
 		Until(() => Time.realtimeSinceStartup > 31f);
-		Assert.Contains("[ads] showing the default zone", Output(() => {
-			Program.Run("button HomeButton");
-			Program.Frames(20);
-		}));
+		Assert.Contains("[ads] showing the default zone", Output(() => Do("button HomeButton", 20)));
 	}
 
 	// Rules
 
 	[Fact]
-	public void TheOfferComesWhenTheGameCounterReachesTheNextOfferGame()
-	{
+	public void TheOfferComesWhenTheGameCounterReachesTheNextOfferGame() {
 		TestEnv.Boot();
 		for (int game = 1; game <= 3; game++) {
 			Race();
 			ToEnd();
-			Console.Error.WriteLine("game " + game + " offer " + RewardedVideoCanvas.Instance.visible + " over " + GameOverMenu.Instance.visible + " cur " + PlayerPrefs.GetInt("RewardOfferCur", 0) + " crashed " + Player.car.HasCrashed + " t " + Time.realtimeSinceStartup);
 			Assert.Equal(game == 2, RewardedVideoCanvas.Instance.visible);
 			Assert.Equal(game, PlayerPrefs.GetInt("RewardOfferCur", 0));
-			if (game == 2) {
-				Program.Run("button DeclineButton");
-				Program.Frames(1);
-			}
+			Program.Run("button DeclineButton");
+			Until(() => GameOverMenu.Instance.visible);
 			Program.Run("button PlayButton");
-			Program.Frames(20);
+			Until(() => !GameOverMenu.Instance.visible);
 		}
 		Assert.InRange(PlayerPrefs.GetInt("RewardOfferNext", 0), 4, 5);
 	}
 
 	[Fact]
-	public void TheReviewWaitsForLaunchesAndHoursAndKeepsItsAnswers()
-	{
+	public void TheReviewWaitsForLaunchesAndHoursAndKeepsItsAnswers() {
 		TestEnv.Fresh();
 		long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-		Func<bool> asks = () => { int open = NativeDialogs.Open == null ? 0 : 1; GameScene.AskForReview(); return NativeDialogs.Open != null && open == 0; };
-		Assert.False(asks());
-		Assert.False(asks());
-		Assert.False(asks());
+		Func<bool> asks = () => { bool open = NativeDialogs.Open != null; GameScene.AskForReview(); return !open && NativeDialogs.Open != null; };
+		Assert.False(asks() || asks() || asks());
 		PlayerPrefs.SetString("ReviewFirstLaunch", (now - 48 * 3600).ToString());
 		Assert.True(asks());
 		NativeDialogs.Press("Remind me later");
@@ -251,16 +214,12 @@ public class ActionsTests
 	}
 
 	[Fact]
-	public void TimeRunsAgainOnlyWhenEveryLockIsGoneAcrossPauseAndGameOver()
-	{
-		TestEnv.Boot();
-		Race();
+	public void TimeRunsAgainOnlyWhenEveryLockIsGoneAcrossPauseAndGameOver() {
+		BootAndRace();
 		ToEnd();
-		Program.Run("key Escape");
-		Program.Frames(2);
+		Do("key Escape", 2);
 		Assert.True(PauseMenu.Instance.visible);
-		Program.Run("button HomeButton");
-		Program.Frames(20);
+		Do("button HomeButton", 20);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.False(PauseMenu.Instance.visible);
 
@@ -276,8 +235,7 @@ public class ActionsTests
 	}
 
 	[Fact]
-	public void InterstitialsWaitTheirIntervalAndSkipPremiumPlayers()
-	{
+	public void InterstitialsWaitTheirIntervalAndSkipPremiumPlayers() {
 		TestEnv.Boot();
 		Func<string> show = () => Output(GameScene.ShowInterstitial);
 		Assert.Empty(show());
@@ -291,16 +249,17 @@ public class ActionsTests
 	}
 
 	[Fact]
-	public void TntNeedsACrashAndADynamiteElseTheFailedSoundPlays()
-	{
-		TestEnv.Boot();
-		PlayerData.Instance.Dynamite.UseItem(3);
-		Race();
-		Program.Run("key Return");
-		Program.Frames(1);
+	public void TntNeedsACrashAndADynamiteElseTheFailedSoundPlays() {
+		BootAndRace();
+		PlayerData.Instance.Dynamite.UseItem(2);
+		Func<string> tnt = () => Output(() => Do("key Return", 1));
+		tnt();
+		Assert.Equal(1, PlayerData.Instance.Dynamite.Count);
 		Until(() => Player.car.HasCrashed);
-		Assert.Contains("[audio] play Failed", Output(() => { Program.Run("key Return"); Program.Frames(1); }));
-		Assert.Empty(Engine.Find("Explosion(Clone)"));
+		Assert.DoesNotContain("play Failed", tnt());
 		Assert.Equal(0, PlayerData.Instance.Dynamite.Count);
+		Program.Frames(90);
+		Assert.Contains("[audio] play Failed", tnt());
+		Assert.Equal(0, Live("Explosion(Clone)"));
 	}
 }

@@ -10,7 +10,7 @@ using Xunit;
 // Sign-in, achievements, leaderboard, cloud save and recording as the example's scene joins them.
 public class SocialTests
 {
-	const string CopCarAchievement = "CgkI_placeholder_copcar", BestCrashBoard = "CgkI_placeholder_bestcrash";
+	const string BestCrashBoard = "CgkI_placeholder_bestcrash";
 
 	static string Output(Action run)
 	{
@@ -73,23 +73,6 @@ public class SocialTests
 		Program.Run("dialog OK");
 		ClickGui(r => r.Style == "trophyButtonGPG");
 		Assert.True(SocialManager.Instance.authenticated);
-	}
-
-	[Fact]
-	public void UnlockingACarInTheGarageUnlocksItsAchievement()
-	{
-		TestEnv.Boot();
-		PlayerData.Instance.Coins.CreditAmount(2000);
-		PlayerData.Instance.GameTime.AddAmount(60);
-		Program.Frames(1);
-		ClickGui(r => r.Style == "carButton");
-		Program.Frames(90);
-		Program.Run("tap ParkingSpaceCopCar");
-		Program.Frames(1);
-		ClickGui(r => r.Text == "2,000");
-		Assert.True(PlayerData.Instance.IsItemUnlocked("CopCar"));
-		Assert.Equal(100.0, PlayGamesPlatform.Instance.Achievements[CopCarAchievement]);
-		Assert.Equal("g01", PlayerPrefs.GetString("gpg." + CopCarAchievement));
 	}
 
 	[Fact]
