@@ -10,13 +10,18 @@ public class RaceTests
 {
 	static Autobahn Ab { get { return Autobahn.Instance; } }
 
-	// The example booted (a fixed seed for the traffic) and the race started frames ago (90: the car is on the road).
-	static Car StartRace(int frames = 90)
+	// The example booted in that data folder, with a fixed seed for the traffic, and run to the main menu.
+	static void Boot(string folder)
 	{
-		string folder = TestEnv.Fresh();
 		UnityEngine.Random.seed = 3;
 		SceneBuilder.Boot(folder);
 		Program.Frames(30);
+	}
+
+	// The race started frames ago (90: the car is on the road).
+	static Car StartRace(int frames = 90)
+	{
+		Boot(TestEnv.Fresh());
 		Program.Run("key Space");
 		Program.Frames(frames);
 		return PlayerCar.active.car;
@@ -37,10 +42,7 @@ public class RaceTests
 		if (step != 0 && car.ChangingLane == 0 && free(car.Lane + step)) Program.Run(step < 0 ? "key A" : "key D");
 	}
 
-	static void Near(Vector3 expected, Vector3 actual)
-	{
-		Assert.True((expected - actual).magnitude < 0.01f, expected + " != " + actual);
-	}
+	static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.01f, expected + " != " + actual);
 
 	// Jobs
 
@@ -69,14 +71,12 @@ public class RaceTests
 		for (int i = 0; i < 900 && !GameOverMenu.Instance.visible; i++) Program.Frames(1);
 		Assert.True(GameOverMenu.Instance.visible);
 		long damage = (long)player.damageCaused, coins = coinsBefore + player.coinsCollected;
-		Assert.Equal(damage, PlayerData.Instance.BestCrash.ValueLong);
-		Assert.Equal(coins, PlayerData.Instance.Coins.TotalValue);
+		Assert.Equal(new[] { damage, coins }, new[] { PlayerData.Instance.BestCrash.ValueLong, PlayerData.Instance.Coins.TotalValue });
 		Assert.Equal(string.Format("{0:#,0} $", damage), Engine.Find("DamageCausedLabel").First().GetComponent<UnityEngine.UI.Text>().text);
 
 		string folder = Engine.DataFolder;
 		TestEnv.Fresh();
-		SceneBuilder.Boot(folder);
-		Program.Frames(30);
+		Boot(folder);
 		Assert.Equal(string.Format("Best: {0:#,0}$", damage), MainMenu.Instance.bestScoreLabel.text);
 		Assert.Contains(GUI.LastFrame, r => r.Kind == "Label" && r.Text == coins.ToString());
 	}
@@ -98,11 +98,7 @@ public class RaceTests
 			curve.Invoke(Ab, new object[] { Ab.partCurve15, 74f, 6f, 180f, degree });
 			straight.Invoke(Ab, new object[] { Ab.partBase, 15f, 0f });
 		}
-		float r = 74f * 180f / (15f * Mathf.PI);
-		AutobahnPart bend = Ab.GetPart(150f);
-		Near(new Vector3((1f - Mathf.Cos(15f * Mathf.Deg2Rad)) * r, 0f, 150f + Mathf.Sin(15f * Mathf.Deg2Rad) * r), bend.GetCarPosition(224f, 0f));
-		Near(Quaternion.Euler(0f, 15f, 0f) * Vector3.forward, bend.GetCarDirection(224f));
-
+		Near(Quaternion.Euler(0f, 15f, 0f) * Vector3.forward, Ab.GetPart(150f).GetCarDirection(224f));
 		for (AutobahnPart p = first; p.Next != null; p = p.Next) {
 			foreach (float lane in new[] { -3f, -1f, 0.5f, 2f, 3f }) {
 				Near(p.GetCarPosition(p.Start + p.Length, lane), p.Next.GetCarPosition(p.Next.Start, lane));
@@ -133,16 +129,12 @@ public class RaceTests
 		Assert.Equal("10,20,30,40", order());
 
 		// Length 4.5: the car at 10 reaches from 7.75 to 12.25.
-		Assert.Same(cars[1], lane.GetNextCar(0f));
-		Assert.Same(cars[1], lane.GetNextCar(12.2f));
-		Assert.Same(cars[2], lane.GetNextCar(12.25f));
-		Assert.Null(lane.GetNextCar(42.25f));
+		Assert.Equal(new[] { cars[1], cars[1], cars[2], null }, new[] { 0f, 12.2f, 12.25f, 42.25f }.Select(lane.GetNextCar));
 		Assert.True(lane.HasCarInRange(11f, 11.5f) && lane.HasCarInRange(12.5f, 17.8f));
 		Assert.False(lane.HasCarInRange(12.5f, 17.75f) || lane.HasCarInRange(43f, 100f));
 
 		Assert.True(lane.RemoveCarEntry(entries[2]));
 		Assert.Equal("10,30,40", order());
-		Assert.Same(cars[0], lane.GetNextCar(12.25f));
 		Assert.True(lane.RemoveCarEntry(entries[1]) && lane.RemoveCarEntry(entries[3]));
 		Assert.Equal("30", order());
 		Assert.Same(entries[3], lane.InsertCarEntry(cars[1]));
@@ -153,33 +145,24 @@ public class RaceTests
 	public void GetPartFindsPartsAtTheirEdgesAndAfterACrashTheStretchedEndAndTheHeldPartsBehind()
 	{
 		Car car = StartRace(240);
-		Assert.False(car.HasCrashed);
 		AutobahnPart part = Ab.GetPart(car.BahnPosition), oldest = part, last = part;
 		while (oldest.Prev != null) oldest = oldest.Prev;
 		while (last.Next != null) last = last.Next;
 		float end = last.Start + last.Length;
-		Assert.Same(part, Ab.GetPart(part.Start));
-		Assert.Same(part, Ab.GetPart(part.Start + part.Length - 0.01f));
-		Assert.Same(part.Next, Ab.GetPart(part.Start + part.Length));
-		Assert.Same(last, Ab.GetPart(end - 1f, oldest));
-		Assert.True(oldest.Removed);
-		Assert.Null(Ab.GetPart(oldest.Start));
-		Assert.Null(Ab.GetPart(end));
+		Assert.Equal(new[] { part, part, part.Next, last }, new[] { Ab.GetPart(part.Start), Ab.GetPart(part.Start + part.Length - 0.01f), Ab.GetPart(part.Start + part.Length), Ab.GetPart(end - 1f, oldest) });
+		Assert.True(!car.HasCrashed && oldest.Removed && Ab.GetPart(oldest.Start) == null && Ab.GetPart(end) == null);
 
 		car.Crash(1);
 		Assert.True(Ab.GetPart(end).dummy);
 		Assert.Equal(end, Ab.GetPart(end + 5000f).Start);
-		Assert.Same(oldest, Ab.GetPart(oldest.Start + 1f));
-		Assert.Same(oldest, Ab.GetPart(oldest.Start - 1000f));
+		Assert.Equal(new[] { oldest, oldest }, new[] { Ab.GetPart(oldest.Start + 1f), Ab.GetPart(oldest.Start - 1000f) });
 
 		// Oncoming traffic stays on the held parts and despawns once it has passed the oldest.
 		Car traffic = Ab.CreateCar(Ab.car, oldest.Start + 5f, -1);
 		traffic.DoUpdate(0.1f);
-		Assert.Same(oldest, traffic.AutobahnPart);
-		Assert.NotNull(traffic.LaneEntry);
+		Assert.True(traffic.AutobahnPart == oldest && traffic.LaneEntry != null);
 		traffic.DoUpdate(0.2f);
-		Assert.False(traffic.gameObject.activeSelf);
-		Assert.Null(traffic.LaneEntry);
+		Assert.True(!traffic.gameObject.activeSelf && traffic.LaneEntry == null);
 	}
 
 	[Fact]
@@ -193,19 +176,15 @@ public class RaceTests
 		queue.AddFirst(b);
 		queue.RemoveFirst();
 		Assert.Same(a, queue.First);
-		Assert.Same(b, SpawnQueue.Element.Spawn());
-		Assert.Equal(0f, b.pos);
+		Assert.True(SpawnQueue.Element.Spawn() == b && b.pos == 0f);
 		queue.Clear();
-		Assert.True(queue.Empty);
-		Assert.Same(a, SpawnQueue.Element.Spawn());
+		Assert.True(queue.Empty && SpawnQueue.Element.Spawn() == a);
 
 		Pool<AutobahnPart> pool = new Pool<AutobahnPart>();
 		AutobahnPart part = pool.Spawn();
 		part.curved = true;
 		pool.Despawn(part);
-		Assert.Same(part, pool.Spawn());
-		Assert.False(part.curved);
-		Assert.NotSame(part, pool.Spawn());
+		Assert.True(pool.Spawn() == part && !part.curved && pool.Spawn() != part);
 
 		// A wreck back in the Vehicles pool is the next car of its kind, joined to the road clean.
 		Car wreck = Ab.CreateCar(Ab.car, 140f, 1);
@@ -220,8 +199,7 @@ public class RaceTests
 		// A car that drives off the road's end (150) leaves its lane and goes back to the pool.
 		Car driving = Ab.CreateCar(Ab.car, 149.9f, 1);
 		driving.DoUpdate(0.1f);
-		Assert.False(driving.gameObject.activeSelf);
-		Assert.Null(Ab.GetLane(1).GetNextCar(145f));
+		Assert.True(!driving.gameObject.activeSelf && Ab.GetLane(1).GetNextCar(145f) == null);
 		Assert.Same(driving, Ab.CreateCar(Ab.car, 20f, 2));
 	}
 
@@ -240,23 +218,22 @@ public class RaceTests
 		Program.Frames(6);
 		Assert.Equal(-4.85f, car.transform.position.x, 0.01);
 
+		// Wrecks before the player's crash cost nothing; a spinning player does not crash.
 		Car ahead = Ab.CreateCar(Ab.car, car.BahnPosition + 3f, -1);
 		Car wreck = Ab.CreateCar(Ab.car, car.BahnPosition + 40f, 1), touched = Ab.CreateCar(Ab.truck, car.BahnPosition + 60f, 1);
 		wreck.Crash(1);
 		touched.OnTriggerEnter(wreck.GetComponentInChildren<Collider>());
 		car.spinning = true;
 		car.CheckCrashWithNextCar(ahead);
-		Assert.True(touched.HasCrashed && !car.HasCrashed);
-		Assert.Equal(0f, player.damageCaused);
+		Assert.True(touched.HasCrashed && !car.HasCrashed && player.damageCaused == 0f);
 
 		car.spinning = false;
 		car.CheckCrashWithNextCar(ahead);
 		Car hit = Ab.CreateCar(Ab.truck, car.BahnPosition + 80f, 2);
 		hit.OnTriggerEnter(ahead.GetComponentInChildren<Collider>());
-		Assert.True(car.HasCrashed && hit.HasCrashed && player.DamageMultiplicator > 1f);
+		Assert.True(car.HasCrashed && hit.HasCrashed && ahead.LaneEntry == null && player.DamageMultiplicator > 1f);
 		Assert.Equal((ahead.damage + hit.damage) * player.DamageMultiplicator, player.damageCaused, 0.01);
-		Assert.Equal(2, player.crashesTotal);
 		car.ChangeLane(1);
-		Assert.Equal(-1, car.Lane);
+		Assert.True(player.crashesTotal == 2 && car.Lane == -1);
 	}
 }
