@@ -17,7 +17,7 @@ public class ServerTests
 	// Boots with the session answer in a file (returned, so a test may change the next answer).
 	static string Boot(string answer = null)
 	{
-		string file = answer == null ? null : Path.Combine(Path.GetTempPath(), "answer-" + Path.GetRandomFileName());
+		string file = answer == null ? null : Path.Combine(TestEnv.RunFolder, "answer-" + Path.GetRandomFileName());
 		if (file != null) File.WriteAllText(file, answer);
 		lock (ReportingServer.Requests) ReportingServer.Requests.Clear();
 		TestEnv.Boot(file);

@@ -20,6 +20,15 @@ static class TestEnv
 		.Where(f => !f.IsInitOnly && !f.IsLiteral)
 		.Select(f => (f, f.GetValue(null))).ToList();
 
+	// Every data folder of this run lies here, removed when the run ends.
+	public static readonly string RunFolder = Path.Combine(Path.GetTempPath(), "gametest-" + Path.GetRandomFileName());
+
+	static TestEnv()
+	{
+		Directory.CreateDirectory(RunFolder);
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(RunFolder, true); } catch (IOException) { } };
+	}
+
 	// A fresh world with its own empty data folder.
 	public static string Fresh()
 	{
@@ -28,7 +37,7 @@ static class TestEnv
 			else if (value is IDictionary dict) dict.Clear();
 			field.SetValue(null, value);
 		}
-		string folder = Path.Combine(Path.GetTempPath(), "gametest-" + Path.GetRandomFileName());
+		string folder = Path.Combine(RunFolder, Path.GetRandomFileName());
 		Directory.CreateDirectory(folder);
 		Engine.Reset();
 		Engine.DataFolder = folder;
