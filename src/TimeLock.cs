@@ -7,13 +7,11 @@ using UnityEngine;
 /// </summary>
 public class TimeLock : MonoBehaviour
 {
-	private static readonly HashSet<TimeLock> msLocks = new HashSet<TimeLock>();
+	private static HashSet<TimeLock> msLocks = new HashSet<TimeLock>();
 	private static float msTimeScale = 1.0f;
 
 	public void Lock()
 	{
-		// Drops the locks of objects that went away without OnDestroy.
-		msLocks.RemoveWhere(timeLock => timeLock == null);
 		if (!msLocks.Add(this)) {
 			return;
 		}
@@ -28,7 +26,6 @@ public class TimeLock : MonoBehaviour
 		if (!msLocks.Remove(this)) {
 			return;
 		}
-		msLocks.RemoveWhere(timeLock => timeLock == null);
 		if (msLocks.Count == 0) {
 			Time.timeScale = msTimeScale;
 		}

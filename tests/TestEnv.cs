@@ -33,8 +33,7 @@ static class TestEnv
 	public static string Fresh()
 	{
 		foreach (var (field, value) in msStatics) {
-			if (value is IList list) list.Clear();
-			else if (value is IDictionary dict) dict.Clear();
+			if (value is IEnumerable && !(value is Array || value is string)) value.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(value, null);
 			field.SetValue(null, value);
 		}
 		string folder = Path.Combine(RunFolder, Path.GetRandomFileName());
