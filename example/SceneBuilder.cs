@@ -23,6 +23,10 @@ public static class SceneBuilder
 		Engine.DataFolder = dataFolder;
 		Engine.SceneBuilder = Build;
 		ReportingUrl = ReportingServer.Start(actionFile);
+		// The store's product list, set up as the game prices its products: US cents shown as dollars.
+		foreach (var product in GameScene.inAppProductPricesForGA) {
+			Prime31.GoogleIAB.Products[product.Key] = (product.Value / 100m).ToString("$0.00", System.Globalization.CultureInfo.InvariantCulture);
+		}
 		WWW.Redirects[GameScene.baseReportingUrl] = ReportingUrl;
 		WWW.Redirects[GameScene.baseReportingUrlHttps] = ReportingUrl;
 		Engine.BeginLoad();

@@ -378,7 +378,7 @@ public class Autobahn : MonoBehaviour
                 
                 // Labels outside the loaded road are despawned and will spawn again if their
                 // position comes back into range.
-                if (label.Position < firstPartStart || label.Position > lastPartEnd)
+                if (label.Position < firstPartStart || label.Position >= lastPartEnd)
                 {
                     label.Despawn();
                 }

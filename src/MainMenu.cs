@@ -251,6 +251,7 @@ public class MainMenu : MonoBehaviour {
 
     IEnumerator DoMoveToMode(MenuMode mode) {
         if (mMode == mode) {
+            mTransitioning = false;
             yield break;
         }
 
@@ -274,12 +275,14 @@ public class MainMenu : MonoBehaviour {
                 cameraController.SetPath(cameraPathStore);
                 reversed = true;
             } else {
+                mTransitioning = false;
                 yield break;
             }
         } else if (mode == MenuMode.Shop) {
             if (mMode == MenuMode.Garage) {
                 cameraController.SetPath(cameraPathStore);
             } else {
+                mTransitioning = false;
                 yield break;
             }
         }

@@ -105,7 +105,7 @@ public class MenuTests {
 		Run("key L", "frames 150");
 		Assert.Equal(StoreCam, CameraAt);
 		string[] labels = GUI.LastFrame.Where(r => r.Kind == "Label" && r.Style == "regularStyle").Select(r => r.Text).ToArray();
-		Assert.Equal(new[] { " x 2", "$0.99", "2,000", "$0.99", "6,000", "$0.99", "30,000", "$0.99", "90,000", "$0.99", "200,000", "$0.99" }, labels);
+		Assert.Equal(new[] { " x 2", "$3.99", "2,000", "$1.99", "6,000", "$4.99", "30,000", "$19.99", "90,000", "$49.99", "200,000", "$99.99" }, labels);
 
 		Rect pack = GUI.LastFrame.Where(r => r.Style == "storeButton").ElementAt(1).Rect;
 		Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", pack.center.x, pack.center.y), "frames 1");
@@ -146,6 +146,15 @@ public class MenuTests {
 		Run("key Space", "frames 60", "key Escape", "frames 1");
 		Assert.True(PauseMenu.Instance.visible);
 		Assert.Null(NativeDialogs.Open);
+	}
+
+	[Fact]
+	public void AMoveToTheScreenTheMenuIsOnLeavesEscapeAndTheGarageWorking() {
+		BootPlayed();
+		Run("key H", "frames 30", "key Escape", "frames 1");
+		Assert.Equal(new[] { "Return", "Quit" }, NativeDialogs.Open.buttons);
+		Run("dialog Return", "click 65 666", "frames 150");
+		Assert.Equal(GarageCam, CameraAt);
 	}
 
 	[Fact]

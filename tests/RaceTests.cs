@@ -166,6 +166,18 @@ public class RaceTests
 	}
 
 	[Fact]
+	public void ABestOnTheEndOfTheLoadedRoadIsMarkedOnceAPartHoldsItWithoutAnException()
+	{
+		Boot(TestEnv.Fresh());
+		PlayerData.Instance.Best.Value = 165;
+		var console = new System.IO.StringWriter();
+		System.IO.TextWriter stdout = Console.Out;
+		try { Console.SetOut(console); Program.Run("key Space"); Program.Frames(150); } finally { Console.SetOut(stdout); }
+		Assert.DoesNotContain("[exception]", console.ToString());
+		Assert.Contains(Engine.Live<TextMesh>(), t => t.text == "- BEST -");
+	}
+
+	[Fact]
 	public void SpawnQueuesAndPoolsHandBackTheirElementsResetAndTrafficIsReusedClean()
 	{
 		TestEnv.Boot();

@@ -50,6 +50,9 @@ namespace Prime31
 		static List<GooglePurchase> msOwned = new List<GooglePurchase>();
 		static int msOrders;
 
+		// The store's product list, SKU to price text, as the host sets it up.
+		public static Dictionary<string, string> Products = new Dictionary<string, string>();
+
 		public static void init(string publicKey) {
 			Console.WriteLine("[billing] connected, billing supported");
 			GoogleIABManager.BillingSupported();
@@ -62,7 +65,10 @@ namespace Prime31
 		public static void queryInventory(string[] skus) {
 			var infos = new List<GoogleSkuInfo>();
 			foreach (var sku in skus) {
-				infos.Add(new GoogleSkuInfo { productId = sku, price = "$0.99" });
+				string price;
+				if (Products.TryGetValue(sku, out price)) {
+					infos.Add(new GoogleSkuInfo { productId = sku, price = price });
+				}
 			}
 			GoogleIABManager.InventoryQueried(new List<GooglePurchase>(msOwned), infos);
 		}
