@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -44,15 +43,6 @@ public class ActionsTests
 	}
 
 	static void ToEnd() => Until(() => GameOverMenu.Instance.visible || RewardedVideoCanvas.Instance.visible);
-
-	// What the console shows while it runs.
-	static string Output(Action run) {
-		TextWriter console = Console.Out;
-		StringWriter w = new StringWriter();
-		Console.SetOut(w);
-		try { run(); } finally { Console.SetOut(console); }
-		return w.ToString();
-	}
 
 	static int Live(string name) => Engine.Find(name).Count();
 
@@ -174,7 +164,7 @@ public class ActionsTests
 		BootAndRace();
 		ToEnd();
 		Until(() => Time.realtimeSinceStartup > 31f);
-		Assert.Contains("[ads] showing the default zone", Output(() => Do("button HomeButton", 20)));
+		Assert.Contains("[ads] showing the default zone", TestEnv.Output(() => Do("button HomeButton", 20)));
 	}
 
 	// Rules
@@ -237,7 +227,7 @@ public class ActionsTests
 	[Fact]
 	public void InterstitialsWaitTheirIntervalAndSkipPremiumPlayers() {
 		TestEnv.Boot();
-		Func<string> show = () => Output(GameScene.ShowInterstitial);
+		Func<string> show = () => TestEnv.Output(GameScene.ShowInterstitial);
 		Assert.Empty(show());
 		Program.Frames(900);
 		Assert.Contains("[ads]", show());
@@ -252,7 +242,7 @@ public class ActionsTests
 	public void TntNeedsACrashAndADynamiteElseTheFailedSoundPlays() {
 		BootAndRace();
 		PlayerData.Instance.Dynamite.UseItem(2);
-		Func<string> tnt = () => Output(() => Do("key Return", 1));
+		Func<string> tnt = () => TestEnv.Output(() => Do("key Return", 1));
 		tnt();
 		Assert.Equal(1, PlayerData.Instance.Dynamite.Count);
 		Until(() => Player.car.HasCrashed);

@@ -132,10 +132,7 @@ public class MenuTests {
 		Run("key Escape", "frames 1");
 		Assert.Equal(new[] { "Return", "Quit" }, NativeDialogs.Open.buttons);
 		Run("dialog Return", "key Escape", "frames 1");
-		var console = new System.IO.StringWriter();
-		System.IO.TextWriter stdout = System.Console.Out;
-		try { System.Console.SetOut(console); Run("dialog Quit"); } finally { System.Console.SetOut(stdout); }
-		Assert.Contains("task moved to the back", console.ToString());
+		Assert.Contains("task moved to the back", TestEnv.Output(() => Run("dialog Quit")));
 
 		Run("key L", "frames 150", "key Escape", "frames 70");
 		Assert.Equal(GarageCam, CameraAt);

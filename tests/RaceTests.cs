@@ -170,10 +170,7 @@ public class RaceTests
 	{
 		Boot(TestEnv.Fresh());
 		PlayerData.Instance.Best.Value = 165;
-		var console = new System.IO.StringWriter();
-		System.IO.TextWriter stdout = Console.Out;
-		try { Console.SetOut(console); Program.Run("key Space"); Program.Frames(150); } finally { Console.SetOut(stdout); }
-		Assert.DoesNotContain("[exception]", console.ToString());
+		Assert.DoesNotContain("[exception]", TestEnv.Output(() => { Program.Run("key Space"); Program.Frames(150); }));
 		Assert.Contains(Engine.Live<TextMesh>(), t => t.text == "- BEST -");
 	}
 

@@ -202,10 +202,7 @@ public class ServerTests
 	[Fact]
 	public void ActionsParseTheirTargets()
 	{
-		TextWriter console = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(TextWriter.Synchronized(log));
-		try {
+		string log = TestEnv.Output(() => {
 			string answer = Boot("{\"action\": \"show:1:https://a.example/x\", \"messageBox\": {\"caption\": \"C\", \"message\": \"M\", \"buttons\": [\"No\", \"Yes\"], \"action\": \"open:https://b.example/\"}}");
 			Until(() => NativeDialogs.Open != null);
 			NativeDialogs.Press("Yes");
@@ -214,10 +211,8 @@ public class ServerTests
 			Until(() => NativeDialogs.Open != null);
 			NativeDialogs.Press("Buy");
 			Assert.Equal("PurchaseFailed".l(), NativeDialogs.Open.message);
-			Assert.Empty(new[] { "[web] showing web view https://a.example/x", "[log] Application.OpenURL https://b.example/",
-				"[web] showing web view https://c.example/1:y", "[billing] purchase of " + Small + " not paid" }.Except(log.ToString().Split(Environment.NewLine)));
-		} finally {
-			Console.SetOut(console);
-		}
+		});
+		Assert.Empty(new[] { "[web] showing web view https://a.example/x", "[log] Application.OpenURL https://b.example/",
+			"[web] showing web view https://c.example/1:y", "[billing] purchase of " + Small + " not paid" }.Except(log.Split(Environment.NewLine)));
 	}
 }

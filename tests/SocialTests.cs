@@ -12,14 +12,6 @@ public class SocialTests
 {
 	const string BestCrashBoard = "CgkI_placeholder_bestcrash";
 
-	static string Output(Action run)
-	{
-		TextWriter console = Console.Out;
-		var output = new StringWriter();
-		Console.SetOut(output);
-		try { run(); } finally { Console.SetOut(console); }
-		return output.ToString();
-	}
 
 	// A start of the example on that data folder, run to the main menu.
 	static void Start(string folder) { SceneBuilder.Boot(folder); Program.Frames(30); }
@@ -54,10 +46,10 @@ public class SocialTests
 	public void BootSignsInAndSilentlyFromTheSecondLaunchOn()
 	{
 		string folder = TestEnv.Fresh();
-		Assert.Contains("[gpg] signed in as Local Player" + Environment.NewLine, Output(() => Start(folder)));
+		Assert.Contains("[gpg] signed in as Local Player" + Environment.NewLine, TestEnv.Output(() => Start(folder)));
 		Assert.True(SocialManager.Instance.authenticated);
 		TestEnv.Fresh();
-		Assert.Contains("[gpg] signed in as Local Player (silently)", Output(() => Start(folder)));
+		Assert.Contains("[gpg] signed in as Local Player (silently)", TestEnv.Output(() => Start(folder)));
 	}
 
 	[Fact]
@@ -83,7 +75,7 @@ public class SocialTests
 		long damage = PlayerData.Instance.BestCrash.ValueLong;
 		Assert.True(damage > 0);
 		Assert.Equal(damage, PlayGamesPlatform.Instance.Scores[BestCrashBoard]);
-		Assert.Contains(BestCrashBoard + ": " + damage, Output(() => Program.Run("button StatsButton")));
+		Assert.Contains(BestCrashBoard + ": " + damage, TestEnv.Output(() => Program.Run("button StatsButton")));
 	}
 
 	// Paused by the pause menu and by the rewarded offer (due at this game over), resumed after each.
@@ -112,10 +104,10 @@ public class SocialTests
 		Assert.False(Everyplay.IsRecording());
 		Assert.True(Engine.Find("EveryplayPanel").Single().activeInHierarchy);
 		Assert.Matches(@"playing the last recording damage=" + PlayerData.Instance.BestCrash.ValueLong + @" coins=\d+ crashes=\d+ time=\d+",
-			Output(() => Program.Run("button EveryplayButton")));
+			TestEnv.Output(() => Program.Run("button EveryplayButton")));
 		TestEnv.Fresh();
 		Start(folder);
-		Assert.Contains("[everyplay] showing", Output(() => ClickGui(r => r.Style == "cameraButton")));
+		Assert.Contains("[everyplay] showing", TestEnv.Output(() => ClickGui(r => r.Style == "cameraButton")));
 	}
 
 	[Fact]

@@ -43,6 +43,16 @@ static class TestEnv
 		return folder;
 	}
 
+	// What the console shows while it runs, server threads' lines included.
+	public static string Output(Action run)
+	{
+		TextWriter console = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(TextWriter.Synchronized(output));
+		try { run(); } finally { Console.SetOut(console); }
+		return output.ToString();
+	}
+
 	// The example's scene booted in a fresh world, run to the main menu.
 	public static void Boot(string actionFile = null)
 	{
