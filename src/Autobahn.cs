@@ -564,7 +564,7 @@ public class Autobahn : MonoBehaviour
                 // are what keeps the road behind visible.
                 if (dot < 0.0f && mDespawnQueue.Count > 0)
                 {
-                    spawnPartStart -= mRoadAhead + mRoadExtraCrashed;
+                    spawnPartStart -= mRoadExtraCrashed;
                 }
                 else
                 {
@@ -956,9 +956,9 @@ public class Autobahn : MonoBehaviour
 
                     isOccupied = pickeableLane.HasCarInRange(laptopsPickupTimeTraveled - wristWatchLength, laptopsPickupTimeTraveled + wristWatchLength);
                 }
-                else if (mPlayerCar == null)
+                else
                 {
-                    // With no player yet, no pickups are placed.
+                    // With no player yet, or no coin side on an open stretch, no pickups are placed.
                     isOccupied = true;
                 }
 
@@ -1169,8 +1169,8 @@ public class Autobahn : MonoBehaviour
 
         for (Lane.CarEntry entry = l.First; entry != null; entry = entry.Next)
         {
-            // This sets the signed lane speed, while CreateCar uses the absolute value.
-            entry.Car.speed = l.LaneSpeed;
+            // Speeds are absolute, as in CreateCar; Reversed gives oncoming cars their direction.
+            entry.Car.speed = Mathf.Abs(l.LaneSpeed);
         }
     }
 

@@ -331,6 +331,10 @@ public class Lane {
 				if( object.ReferenceEquals(entry, e) ) {
 					return g;
 				}
+				else if( entry.Position == e.Position ) {
+					// Entries of equal position lie side by side in either direction.
+					return mEntries.IndexOf(entry);
+				}
 				else {
 					if( entry.Position < e.Position) {
 						hi = g - 1;

@@ -310,8 +310,9 @@ public class PlayerData : ScriptableObject
 	
 	private void OnDisable()
 	{
-		// Drops the subscriptions, including the coin doubler's; mCoinDoubler is not reset, so
-		// later reads keep its last value.
+		// Drops the subscriptions, including the coin doubler's; mCoinDoubler is reset, so the next
+		// read subscribes to the container of the next OnEnable.
 		mDisposables.Clear();
+		mCoinDoubler = null;
 	}
 }

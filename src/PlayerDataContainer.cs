@@ -366,10 +366,12 @@ public class PlayerDataContainer
     public bool UnlockItem(string itemId, PlayerBalance balance, long amount = 0, string extraData = null)
     {
         // ',' and ';' are the separators of the saved transaction string, and '$' marks stackable
-        // items. Any of them in a unique item id would corrupt the save or misclassify the item.
+        // items. Any of them in a unique item id would corrupt the save or misclassify the item,
+        // as would a ',' in the extra data.
         if (itemId.Contains(",")
             || itemId.Contains(";")
-            || itemId.Contains("$"))
+            || itemId.Contains("$")
+            || (extraData != null && extraData.Contains(",")))
         {
             return false;
         }

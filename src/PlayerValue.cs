@@ -52,12 +52,12 @@ public class PlayerValue : IPlayerDataEntry {
 	public SyncStrategy syncStrategy { get { return mSyncStrategy; } }
 
 	/// <summary>
-	/// Creates the subject lazily with the default, stamped with the current ticks.
+	/// Creates the subject lazily with the default, at ticks 0 so that any stored value replaces it.
 	/// </summary>
 	private void _EnsureDefaultValue() {
 		if (mValue == null) {
 			mValue = new BehaviorSubject<double>(mDefaultValue);
-			mTicks = mContainer.deviceManager.GetTicks();
+			mTicks = 0L;
 		}
 	}
 
@@ -71,11 +71,11 @@ public class PlayerValue : IPlayerDataEntry {
 	}
 	
 	/// <summary>
-	/// The first value is always taken; after that Minimum and Maximum compare values and ignore
+	/// The first value, or the first after a default at ticks 0, is always taken; after that Minimum and Maximum compare values and ignore
 	/// ticks, Latest keeps ties in favour of the incoming value.
 	/// </summary>
 	public void SyncValue(double value, long ticks) {
-		if (mValue == null) {
+		if (mValue == null || mTicks == 0L) {
 			SetValue(value, ticks);
 		} else if (mSyncStrategy == SyncStrategy.Minimum) {
 			if (value < mValue.Value) {

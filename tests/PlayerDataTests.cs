@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using UniRx;
 using GooglePlayGames;
 using UnityEngine;
 using Xunit;
@@ -77,6 +78,9 @@ public class PlayerDataTests
 		int transactions = pd.container.allTransactions.Length;
 		Assert.False(pd.UnlockItemWithCoins("Tank", 301));
 		Assert.False(pd.IsItemUnlocked("Tank"));
+		// A comma in the extra data would split the transaction when it is saved.
+		Assert.False(pd.container.UnlockItem("Tank", null, 0, "red,blue"));
+		Assert.False(pd.IsItemUnlocked("Tank"));
 		Assert.Equal(300, pd.Coins.TotalValue);
 		Assert.Equal(transactions, pd.container.allTransactions.Length);
 	}
@@ -139,6 +143,13 @@ public class PlayerDataTests
 		newer.LoadFromBinary(olderSave);
 		Assert.Equal(4, newerLatest.Value);
 		Assert.Equal(9, newerMax.Value);
+
+		// Watched before its save loads, a value still takes the saved one over its default.
+		var watched = new PlayerDataContainer(DeviceManager.Instance, new PlayerPrefsSaveProvider("watched"));
+		var watchedLatest = new PlayerValue(watched, "Speed");
+		watchedLatest.AsObservable.Subscribe(v => { });
+		watched.LoadFromBinary(olderSave);
+		Assert.Equal(9, watchedLatest.Value);
 	}
 
 	[Fact]

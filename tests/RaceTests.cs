@@ -145,6 +145,11 @@ public class RaceTests
 	public void GetPartFindsPartsAtTheirEdgesAndAfterACrashTheStretchedEndAndTheHeldPartsBehind()
 	{
 		Car car = StartRace(240);
+		// On open pieces 4 to 10 no side takes coins, so none is placed.
+		typeof(Autobahn).GetField("mCoinLaneSign", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ab, 0);
+		int coins = Engine.Live<Collectable>().Count();
+		for (int i = 0; i < 6; i++) typeof(Autobahn).GetMethod("AppendPart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ab, new object[] { Ab.partOpen, 15f, 0f });
+		Assert.Equal(coins, Engine.Live<Collectable>().Count());
 		AutobahnPart part = Ab.GetPart(car.BahnPosition), oldest = part, last = part;
 		while (oldest.Prev != null) oldest = oldest.Prev;
 		while (last.Next != null) last = last.Next;
@@ -203,6 +208,8 @@ public class RaceTests
 		Assert.Same(wreck, Ab.CreateCar(Ab.car, 60f, -2));
 		Assert.False(wreck.HasCrashed || wreck.spinning);
 		Assert.True(wreck.Reversed && wreck.rigidbody.isKinematic);
+		Ab.UnblockLane(-2);
+		Assert.Equal(Mathf.Abs(Ab.GetLane(-2).LaneSpeed), wreck.speed);
 		Assert.Equal(-8.5f, wreck.transform.position.x, 0.01);
 
 		// A car that drives off the road's end (150) leaves its lane and goes back to the pool.
