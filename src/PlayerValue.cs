@@ -71,8 +71,8 @@ public class PlayerValue : IPlayerDataEntry {
 	}
 	
 	/// <summary>
-	/// The first value, or the first after a default at ticks 0, is always taken; after that Minimum and Maximum compare values and ignore
-	/// ticks, Latest keeps ties in favour of the incoming value.
+	/// The first value, or the first after a default at ticks 0, is always taken; after that Minimum
+	/// and Maximum compare values and ignore ticks, Latest keeps ties in favour of the incoming value.
 	/// </summary>
 	public void SyncValue(double value, long ticks) {
 		if (mValue == null || mTicks == 0L) {

@@ -9,6 +9,7 @@ using Xunit;
 public class RaceTests
 {
 	static Autobahn Ab { get { return Autobahn.Instance; } }
+	static readonly MethodInfo AppendPart = typeof(Autobahn).GetMethod("AppendPart", BindingFlags.NonPublic | BindingFlags.Instance);
 
 	// The example booted in that data folder, with a fixed seed for the traffic, and run to the main menu.
 	static void Boot(string folder)
@@ -93,10 +94,9 @@ public class RaceTests
 
 		// Curves to both sides, each followed by a straight part, at the end of the road (150).
 		MethodInfo curve = typeof(Autobahn).GetMethod("AppendCurve", BindingFlags.NonPublic | BindingFlags.Instance);
-		MethodInfo straight = typeof(Autobahn).GetMethod("AppendPart", BindingFlags.NonPublic | BindingFlags.Instance);
 		foreach (float degree in new[] { 15f, -15f, -15f }) {
 			curve.Invoke(Ab, new object[] { Ab.partCurve15, 74f, 6f, 180f, degree });
-			straight.Invoke(Ab, new object[] { Ab.partBase, 15f, 0f });
+			AppendPart.Invoke(Ab, new object[] { Ab.partBase, 15f, 0f });
 		}
 		Near(Quaternion.Euler(0f, 15f, 0f) * Vector3.forward, Ab.GetPart(150f).GetCarDirection(224f));
 		for (AutobahnPart p = first; p.Next != null; p = p.Next) {
@@ -148,7 +148,7 @@ public class RaceTests
 		// On open pieces 4 to 10 no side takes coins, so none is placed.
 		typeof(Autobahn).GetField("mCoinLaneSign", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ab, 0);
 		int coins = Engine.Live<Collectable>().Count();
-		for (int i = 0; i < 6; i++) typeof(Autobahn).GetMethod("AppendPart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ab, new object[] { Ab.partOpen, 15f, 0f });
+		for (int i = 0; i < 6; i++) AppendPart.Invoke(Ab, new object[] { Ab.partOpen, 15f, 0f });
 		Assert.Equal(coins, Engine.Live<Collectable>().Count());
 		AutobahnPart part = Ab.GetPart(car.BahnPosition), oldest = part, last = part;
 		while (oldest.Prev != null) oldest = oldest.Prev;
