@@ -37,7 +37,7 @@ public class Autobahn : MonoBehaviour
     private int mLastCoinLane = 0;
     private float mNextCoin = 50f;
     private int mCoinLaneSign = 1;
-    private int mCoinLaneSign2 = 1;
+    private int mLastOpenCoinLaneSign = 1;
     
     private float mCollectableDistributionSum = 0;
     private float mCollectableDistributionFact = 1;
@@ -282,13 +282,12 @@ public class Autobahn : MonoBehaviour
             l.SpawnCounter++;
         }
 
-        Car spawned = CreateCar(GetCarTypeFromTypeId(e.type), e.pos + l.LaneOffset, l.LaneId);
-        return spawned;
+        return CreateCar(GetCarTypeFromTypeId(e.type), e.pos + l.LaneOffset, l.LaneId);
     }
 
-    private void DespawnPart(AutobahnPart t)
+    private void DespawnPart(AutobahnPart removedPart)
     {
-        if (t == null)
+        if (removedPart == null)
         {
             return;
         }
@@ -318,7 +317,7 @@ public class Autobahn : MonoBehaviour
             mAutobahnPartPool.Despawn(part);
         }
 
-        mDespawnQueue.Add(t);
+        mDespawnQueue.Add(removedPart);
     }
 
     public float trafficDistanceFact = 3f;
@@ -341,7 +340,7 @@ public class Autobahn : MonoBehaviour
         }
         
 
-        float labelPlayerSpeed = 27.0f;
+        float labelLeadDistance = 27.0f;
         float playerBahnPosition = 0.0f;
         float playerScoredBahnPosition = 0.0f;
 
@@ -368,7 +367,7 @@ public class Autobahn : MonoBehaviour
                 {
                     // A stuck label eases ahead of the player, reaching 27 units after 0.25
                     // seconds.
-                    labelPos = playerBahnPosition + labelPlayerSpeed * Mathf.Min(label.StickyTime * 4.0f, 1.0f);
+                    labelPos = playerBahnPosition + labelLeadDistance * Mathf.Min(label.StickyTime * 4.0f, 1.0f);
                 }
 
                 if (label.StickToPlayer && mPlayerCar != null && labelPos > label.Position)
@@ -418,19 +417,19 @@ public class Autobahn : MonoBehaviour
 
         for (int i = 0; i < mLanes.Length; i++)
         {
-            Lane t = mLanes[i];
-            t.LaneOffset = t.LaneOffset + Time.deltaTime * t.LaneSpeed;
+            Lane lane = mLanes[i];
+            lane.LaneOffset = lane.LaneOffset + Time.deltaTime * lane.LaneSpeed;
         }
         
         if (mPlayerCar != null)
         {
-            Car p = mPlayerCar;
+            Car player = mPlayerCar;
 
-            p.UpdateCamera(cameraObj);
+            player.UpdateCamera(cameraObj);
 
             if (backgroundPlane != null)
             {
-                Vector3 pos = p.transform.position;
+                Vector3 pos = player.transform.position;
                 // The background plane snaps to a 40 unit grid, so it follows the player without
                 // sliding its texture.
                 float x = Mathf.Floor(pos.x / 40f) * 40f;
@@ -443,19 +442,19 @@ public class Autobahn : MonoBehaviour
 
             // Trims parts whose far end is more than mRoadBehind behind the player, but always
             // keeps at least one so GetPart and the spawn windows still have a reference part.
-            while (mParts.Count > 1 && (mParts[0].Start + mParts[0].Length) < p.BahnPosition - mRoadBehind)
+            while (mParts.Count > 1 && (mParts[0].Start + mParts[0].Length) < player.BahnPosition - mRoadBehind)
             {
-                AutobahnPart t = mParts[0];
+                AutobahnPart oldPart = mParts[0];
 
                 mParts.RemoveAt(0);
-                t.Removed = true;
+                oldPart.Removed = true;
 
-                DespawnPart(t);
+                DespawnPart(oldPart);
             }
 
             // Builds at most one piece per frame, so the road grows toward mRoadAhead over several
             // frames rather than all at once.
-            if (mNextPartOffset < p.BahnPosition + mRoadAhead)
+            if (mNextPartOffset < player.BahnPosition + mRoadAhead)
             {
                 if (mRoadOpen)
                 {
@@ -470,8 +469,8 @@ public class Autobahn : MonoBehaviour
                         }
                         else if (mRoadTypeCounter == 11)
                         {
-                            mCoinLaneSign = -mCoinLaneSign2;
-                            mCoinLaneSign2 = mCoinLaneSign;
+                            mCoinLaneSign = -mLastOpenCoinLaneSign;
+                            mLastOpenCoinLaneSign = mCoinLaneSign;
                         }
                     }
 
@@ -479,9 +478,9 @@ public class Autobahn : MonoBehaviour
                     // returns to the base road and resets the counter.
                     if (mRoadTypeCounter < 15)
                     {
-                        AutobahnPart p2 = AppendPart(partOpen, 15f, 0f);
-                        p2.centerHeight = 0;
-                        p2.isOpen = true;
+                        AutobahnPart openPart = AppendPart(partOpen, 15f, 0f);
+                        openPart.centerHeight = 0;
+                        openPart.isOpen = true;
                         mRoadTypeCounter++;
                     }
                     else
@@ -496,21 +495,21 @@ public class Autobahn : MonoBehaviour
                     // Roll 0..99: below 5 curves one way, 5..9 the other way, 10..12 opens the
                     // road once at least 10 pieces have passed since the last change, anything
                     // else is a straight base piece.
-                    int hm = UnityEngine.Random.Range(0, 100);
+                    int roll = UnityEngine.Random.Range(0, 100);
 
-                    if (hm < 5)
+                    if (roll < 5)
                     {
                         // Curves advance the road offset by 74 while the prefab is centred on 74 +
                         // 6, the extra 6 only shifting its placement.
                         AppendCurve(partCurve15, 74.0f, 6.0f, 180.0f, -15.0f);
                         mRoadTypeCounter++;
                     }
-                    else if (hm < 10)
+                    else if (roll < 10)
                     {
                         AppendCurve(partCurve15, 74.0f, 6.0f, 180.0f, 15.0f);
                         mRoadTypeCounter++;
                     }
-                    else if (hm < 13 && mRoadTypeCounter >= 10)
+                    else if (roll < 13 && mRoadTypeCounter >= 10)
                     {
                         // The same transition prefab is reused turned by 180 degrees to lead from
                         // base into open road.
@@ -577,7 +576,7 @@ public class Autobahn : MonoBehaviour
             {
                 Lane l = mLanes[i];
                 SpawnQueue queue;
-                float secondPartStart;
+                float spawnLine;
                 float priorDir;
                 float minLine;
                 // Lanes faster than the player fill from behind, the rest fill ahead; priorDir is
@@ -586,27 +585,27 @@ public class Autobahn : MonoBehaviour
                 {
                     queue = l.QueueBehind;
                     l.QueueAhead.Clear();
-                    secondPartStart = spawnPartStart;
+                    spawnLine = spawnPartStart;
                     priorDir = 1;
 
                     // With no player the initial fill starts at the far edge so the whole visible
                     // road gets traffic before play.
-                    minLine = ((mPlayerCar == null) ? spawnPartEnd : secondPartStart) - l.LaneOffset;
+                    minLine = ((mPlayerCar == null) ? spawnPartEnd : spawnLine) - l.LaneOffset;
                 }
                 else
                 {
                     queue = l.QueueAhead;
                     l.QueueBehind.Clear();
-                    secondPartStart = spawnPartEnd;
+                    spawnLine = spawnPartEnd;
                     if (l.LaneSpeed < 0)
                     {
                         // Oncoming lanes spawn from spawnCollectableEnd instead of spawnPartEnd,
                         // so oncoming cars appear up to the middle of the last part.
-                        secondPartStart = spawnCollectableEnd;
+                        spawnLine = spawnCollectableEnd;
                     }
                     priorDir = -1;
 
-                    minLine = ((mPlayerCar == null) ? spawnPartStart : secondPartStart) - l.LaneOffset;
+                    minLine = ((mPlayerCar == null) ? spawnPartStart : spawnLine) - l.LaneOffset;
                 }
                 int allowOutlier = 2;
                 float trafficDistanceFactLocal = 1f;
@@ -629,7 +628,7 @@ public class Autobahn : MonoBehaviour
 
                         // A queued car is placed only once its rear edge, moved by the lane
                         // offset, has crossed the spawn line in the lane's direction.
-                        if (priorDir * (first.pos + l.LaneOffset - first.length * 0.5f * priorDir) > priorDir * secondPartStart)
+                        if (priorDir * (first.pos + l.LaneOffset - first.length * 0.5f * priorDir) > priorDir * spawnLine)
                         {
                             minLine = first.pos - first.length * 0.5f * priorDir;
                             bool blocked = l.Blocked;
@@ -668,18 +667,18 @@ public class Autobahn : MonoBehaviour
                                         // Neighbours wrap within the same three lane group: i / 3
                                         // picks the group, and the modulo gives the other two
                                         // lanes in it, so both are always real lanes.
-                                        int curParity = (i / 3);
-                                        int leftId = curParity * 3 + ((i + 3 - 1) % 3);
-                                        int rightId = curParity * 3 + ((i + 3 + 1) % 3);
+                                        int group = (i / 3);
+                                        int leftIndex = group * 3 + ((i + 3 - 1) % 3);
+                                        int rightIndex = group * 3 + ((i + 3 + 1) % 3);
 
-                                        Lane laneA = mLanes[leftId];
-                                        Lane laneB = mLanes[rightId];
+                                        Lane laneA = mLanes[leftIndex];
+                                        Lane laneB = mLanes[rightIndex];
 
                                         // The required gap grows with index distance: 0.75 * |di|,
                                         // so 0.75 times half the length for the adjacent lane and
                                         // 1.5 times for the lane two away.
-                                        float leftBackReq = futureLength * 0.5f * (1f + (0.75f * Mathf.Abs(i - leftId) - 1f));
-                                        float rightBackReq = futureLength * 0.5f * (1f + (0.75f * Mathf.Abs(i - rightId) - 1f));
+                                        float leftBackReq = futureLength * 0.5f * (1f + (0.75f * Mathf.Abs(i - leftIndex) - 1f));
+                                        float rightBackReq = futureLength * 0.5f * (1f + (0.75f * Mathf.Abs(i - rightIndex) - 1f));
 
                                         // A spawn is blocked only if both other lanes of the group
                                         // have a car near, so at least one lane stays passable.
@@ -703,7 +702,7 @@ public class Autobahn : MonoBehaviour
                             {
                                 // A blocked car is held at the spawn line in lane coordinates and
                                 // tried again on the next frame.
-                                first.pos = secondPartStart - l.LaneOffset;
+                                first.pos = spawnLine - l.LaneOffset;
                             }
                         }
                     }
@@ -845,7 +844,7 @@ public class Autobahn : MonoBehaviour
         mStretchedPartInfo = mAutobahnPartPool.Spawn();
 
         mStretchedPartInfo.Init(prev.Id + 1, prev.Start + prev.Length, 100000f, pos, rot,
-                         (mStretchedPart as Transform).gameObject);
+                         mStretchedPart.gameObject);
         mStretchedPartInfo.dummy = true;
         mStretchedPartInfo.Prev = prev;
     }
@@ -869,19 +868,19 @@ public class Autobahn : MonoBehaviour
     private AutobahnPart AppendPart(Transform baseObj, float len, float rot)
     {
         Vector3 pos = mNextPartPosition;
-        Quaternion rot2 = Quaternion.Euler(0f, mNextPartRotation, 0f);
-        Quaternion rotSpawn = rot2;
+        Quaternion spawnRot = Quaternion.Euler(0f, mNextPartRotation, 0f);
+        Quaternion startRot = spawnRot;
 
         // The prefab pivot is at its centre, so it is spawned half a length ahead along the
         // current heading.
-        pos += rot2 * new Vector3(0f, 0f, len * 0.5f);
+        pos += spawnRot * new Vector3(0f, 0f, len * 0.5f);
 
-        rot2 = Quaternion.Euler(0f, rot, 0f) * rot2;
+        spawnRot = Quaternion.Euler(0f, rot, 0f) * spawnRot;
 
-        GameObject newObj = mBahnPool.Spawn(baseObj, pos, rot2).gameObject;
+        GameObject newObj = mBahnPool.Spawn(baseObj, pos, spawnRot).gameObject;
 
         AutobahnPart info = mAutobahnPartPool.Spawn();
-        info.Init(mNextPartId++, mNextPartOffset, len, mNextPartPosition, rotSpawn, newObj);
+        info.Init(mNextPartId++, mNextPartOffset, len, mNextPartPosition, startRot, newObj);
 
         //CONNECT PREV PART
         if (mParts.Count > 0)
@@ -893,7 +892,7 @@ public class Autobahn : MonoBehaviour
         mParts.Add(info);
 
         mNextPartOffset += len;
-        mNextPartPosition += rotSpawn * new Vector3(0, 0, len);
+        mNextPartPosition += startRot * new Vector3(0, 0, len);
 
         // This must run after mNextPartPosition has been advanced, so the stretched part sits at
         // the new end.
@@ -929,8 +928,8 @@ public class Autobahn : MonoBehaviour
         {
             // Negative rolls repeat the previous lane, so pickups form lines; right after an open
             // stretch switches sides the range reaches down to -10, which makes such lines longer.
-            bool isingoiReiter = mCoinLaneSign == -1 && mLastCoinLane != 0;
-            int downLanes = isingoiReiter ? -10 : -5; //negative numbers increase stripe length
+            bool longerStripes = mCoinLaneSign == -1 && mLastCoinLane != 0;
+            int downLanes = longerStripes ? -10 : -5; //negative numbers increase stripe length
             int lane = UnityEngine.Random.Range(downLanes, 4);
             if (lane < 0)
             {
@@ -942,7 +941,7 @@ public class Autobahn : MonoBehaviour
                 bool isOccupied = false;
                 if (lane * mCoinLaneSign > 0 && mPlayerCar != null)
                 {
-                    Lane pickeableLane = GetLane(lane * mCoinLaneSign);
+                    Lane pickupLane = GetLane(lane * mCoinLaneSign);
 
                     float relativePos = mNextCoin - mPlayerCar.BahnPosition;
                     float ownSpeed = mPlayerCar.speed;
@@ -951,10 +950,10 @@ public class Autobahn : MonoBehaviour
                     float secondsToPickup = GetTimeForDistance(relativePos, ownSpeed, acceleration);
                     // Moves the pickup point back by how far that lane's traffic travels before
                     // the player arrives, to check whether a car will cover it then.
-                    float laptopsPickupTimeTraveled = mNextCoin - pickeableLane.LaneSpeed * secondsToPickup;
-                    float wristWatchLength = mNextCollectable.length * 0.5f;
+                    float coveringCarPos = mNextCoin - pickupLane.LaneSpeed * secondsToPickup;
+                    float halfCollectableLength = mNextCollectable.length * 0.5f;
 
-                    isOccupied = pickeableLane.HasCarInRange(laptopsPickupTimeTraveled - wristWatchLength, laptopsPickupTimeTraveled + wristWatchLength);
+                    isOccupied = pickupLane.HasCarInRange(coveringCarPos - halfCollectableLength, coveringCarPos + halfCollectableLength);
                 }
                 else
                 {
@@ -1027,14 +1026,14 @@ public class Autobahn : MonoBehaviour
     private void AppendCurve(Transform baseObj, float len, float posExtra, float rot, float curveDegree)
     {
         Vector3 pos = mNextPartPosition;
-        Quaternion rot2 = Quaternion.Euler(0f, mNextPartRotation, 0f);
-        Quaternion rotSpawn = rot2;
+        Quaternion spawnRot = Quaternion.Euler(0f, mNextPartRotation, 0f);
+        Quaternion startRot = spawnRot;
 
-        pos += rot2 * new Vector3(0f, 0f, (len + posExtra) * 0.5f);
+        pos += spawnRot * new Vector3(0f, 0f, (len + posExtra) * 0.5f);
 
-        rot2 = Quaternion.Euler(0f, rot, 0f) * rot2;
+        spawnRot = Quaternion.Euler(0f, rot, 0f) * spawnRot;
 
-        GameObject newObj = mBahnPool.Spawn(baseObj, pos, rot2).gameObject;
+        GameObject newObj = mBahnPool.Spawn(baseObj, pos, spawnRot).gameObject;
 
         if (curveDegree < 0.0f)
         {
@@ -1047,7 +1046,7 @@ public class Autobahn : MonoBehaviour
         }
 
         AutobahnPart info = mAutobahnPartPool.Spawn();
-        info.Init(mNextPartId++, mNextPartOffset, len, mNextPartPosition, rotSpawn, newObj);
+        info.Init(mNextPartId++, mNextPartOffset, len, mNextPartPosition, startRot, newObj);
 
         //CONNECT PREV PART
         if (mParts.Count > 0)
@@ -1066,10 +1065,10 @@ public class Autobahn : MonoBehaviour
 
         // Arc length to radius: len / angle in radians. The next position follows the chord of
         // that arc, turned to the current heading.
-        float carMove = (180f / Mathf.PI) / curveDegree * len;
+        float radius = Mathf.Rad2Deg / curveDegree * len;
 
         mNextPartOffset += len;
-        mNextPartPosition += rotSpawn * new Vector3((1.0f - Mathf.Cos(curveDegree * Mathf.Deg2Rad)) * carMove, 0.0f, Mathf.Sin(curveDegree * Mathf.Deg2Rad) * carMove);
+        mNextPartPosition += startRot * new Vector3((1.0f - Mathf.Cos(curveDegree * Mathf.Deg2Rad)) * radius, 0.0f, Mathf.Sin(curveDegree * Mathf.Deg2Rad) * radius);
         mNextPartRotation += curveDegree;
 
         MoveStretchedPartTo(info, mNextPartPosition, Quaternion.Euler(0f, mNextPartRotation, 0f));

@@ -229,9 +229,9 @@ public class AutobahnPart : IReusable
         var carPos = GetCarPosition(pos, lane);
         carPos.y += vOff;
 
-        var m = ((Transform)(PoolManager.Pools["Text"].Spawn(prefab.transform, carPos, GetCarRotation(pos)))).GetComponent<TextMesh>();
-        m.text = text;
-        return m;
+        var mesh = PoolManager.Pools["Text"].Spawn(prefab.transform, carPos, GetCarRotation(pos)).GetComponent<TextMesh>();
+        mesh.text = text;
+        return mesh;
     }
 
     public void UpdateText(TextMesh mesh, float pos, float lane, float vOff)
@@ -256,21 +256,21 @@ public class AutobahnPart : IReusable
         var carRot = GetCarRotation(pos);
         carPos.y = prefab.transform.position.y;
 
-        var t = ((Transform)(Autobahn.Instance.CollectablesPool.Spawn(prefab.transform, carPos, carRot))).GetComponent<Collectable>();
-        mCollectables.Add(t);
+        var collectable = Autobahn.Instance.CollectablesPool.Spawn(prefab.transform, carPos, carRot).GetComponent<Collectable>();
+        mCollectables.Add(collectable);
 
         Lane.Entry<Collectable> laneEntry = null;
         if (l != null)
         {
             laneEntry = l.Collectables.SpawnEntry();
             // The lane entry is centred on pos, so it starts half the item's length before it.
-            laneEntry.Init(l, pos - t.length * 0.5f, t.length, t);
+            laneEntry.Init(l, pos - collectable.length * 0.5f, collectable.length, collectable);
             l.Collectables.Insert(laneEntry);
         }
 
-        t.Init(this, laneEntry);
+        collectable.Init(this, laneEntry);
 
-        return t;
+        return collectable;
     }
 
     public void RemoveCollectable(Collectable c)

@@ -175,7 +175,7 @@ public class Lane {
 		public void Reset()
 		{
 			mLane = null;
-			mPosition = mLength = default(float);
+			mPosition = mLength = 0f;
 			mValue = default(T);
 			mNext = null;
 			mPrev = null;
@@ -257,12 +257,12 @@ public class Lane {
 	/// Entries sit in a List sorted by Position, with Next/Prev links mirroring that order. Entries
 	/// come from and return to a pool.
 	/// </summary>
-	public class EntryList<T, Entry> where Entry : IEntry<T>, new()
+	public class EntryList<T, TEntry> where TEntry : IEntry<T>, new()
 	{
-		private List<Entry> mEntries = new List<Entry> ();
-		private Pool<Entry> mPool = new Pool<Entry> ();
+		private List<TEntry> mEntries = new List<TEntry> ();
+		private Pool<TEntry> mPool = new Pool<TEntry> ();
 
-		public Entry SpawnEntry()
+		public TEntry SpawnEntry()
 		{
 			return mPool.Spawn();
 		}
@@ -271,31 +271,31 @@ public class Lane {
 		/// <summary>
 		/// On an empty list this returns default, which is null for the entry classes.
 		/// </summary>
-		public Entry First { get { return (mEntries.Count != 0) ? mEntries[0] : default(Entry); } }
-		public Entry Last { get { return (mEntries.Count != 0) ? mEntries[mEntries.Count - 1] : default(Entry); } }
+		public TEntry First { get { return (mEntries.Count != 0) ? mEntries[0] : default(TEntry); } }
+		public TEntry Last { get { return (mEntries.Count != 0) ? mEntries[mEntries.Count - 1] : default(TEntry); } }
 
 		//query function based on binary search
-		public Entry GetNext(float pos) {
+		public TEntry GetNext(float pos) {
 			int lo = 0, hi = mEntries.Count - 1;
 			while( hi >= lo ) {
-				int g = lo + (hi - lo) / 2;
-				Entry e = mEntries[g];
+				int mid = lo + (hi - lo) / 2;
+				TEntry e = mEntries[mid];
 				// Ends with hi+1 at the first entry whose front (Position + Length/2) is beyond
 				// pos. For fronts 1, 11, 21 and pos 5, that is index 1.
 				if(pos < e.Position + (e.Length*0.5f)) {
-					hi = g - 1;
+					hi = mid - 1;
 				} else {
-					lo = g + 1;
+					lo = mid + 1;
 				}
 			}
 
 			// Default means no entry lies ahead of pos, including on an empty list.
 			if( hi+1 < mEntries.Count )
 				return mEntries[hi+1];
-			return default(Entry);
+			return default(TEntry);
 		}
 		
-		public void Insert(Entry entry) {
+		public void Insert(TEntry entry) {
 			int index = 0;
 			for( index = 0; index <= mEntries.Count ; ++index ) {
 				// Strict < places a new entry after existing entries of equal position. The scan
@@ -317,7 +317,7 @@ public class Lane {
 			}
 		}
 		
-		public int IndexOf(Entry entry) {
+		public int IndexOf(TEntry entry) {
 			//Perform a binary search to find the appropriate place for deletion
 			if( entry == null )
 				return -1;
@@ -326,10 +326,10 @@ public class Lane {
 			// when not found.
 			int lo = 0, hi = mEntries.Count - 1;
 			while( hi >= lo ) {
-				int g = lo + (hi - lo) / 2;
-				Entry e = mEntries[g];
+				int mid = lo + (hi - lo) / 2;
+				TEntry e = mEntries[mid];
 				if( object.ReferenceEquals(entry, e) ) {
-					return g;
+					return mid;
 				}
 				else if( entry.Position == e.Position ) {
 					// Entries of equal position lie side by side in either direction.
@@ -337,16 +337,16 @@ public class Lane {
 				}
 				else {
 					if( entry.Position < e.Position) {
-						hi = g - 1;
+						hi = mid - 1;
 					} else {
-						lo = g + 1;
+						lo = mid + 1;
 					}
 				}
 			}
 			return -1;
 		}
 
-		public bool Remove(Entry entry) {
+		public bool Remove(TEntry entry) {
 			int index = IndexOf(entry);
 			if(index == -1)
 				return false;

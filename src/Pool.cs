@@ -17,7 +17,6 @@ public class Pool<T> where T : IReusable, new()
 				return new T();
 			else
             {
-				obj = default(T);
 				return obj;
 			}
 		}
