@@ -23,11 +23,10 @@ public class GameOverCanvas : MonoBehaviour {
 		}
 		if (thumbnail != null) {
 			
-			Texture2D thumb = thumbnail;
-			everyplayImage.texture = thumb;
+			everyplayImage.texture = thumbnail;
 			
-			int width = thumb.width;
-			int height = thumb.height;
+			int width = thumbnail.width;
+			int height = thumbnail.height;
 			
 			float targetWidth = everyplayImage.GetComponent<RectTransform>().rect.width;
 			float targetHeight = everyplayImage.GetComponent<RectTransform>().rect.height;

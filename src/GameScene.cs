@@ -183,7 +183,7 @@ public class GameScene : MonoBehaviour
 
     public static void LogEvent(string eventName) {
         try {
-            UnityEngine.Cloud.Analytics.UnityAnalytics.CustomEvent(eventName, (IDictionary<string, object>) null);
+            UnityEngine.Cloud.Analytics.UnityAnalytics.CustomEvent(eventName, null);
             Fabric.Answers.Answers.LogCustom(eventName, null);
         }
         catch(Exception) {}
@@ -389,13 +389,13 @@ public class GameScene : MonoBehaviour
 			string target = actionUri.Substring("goto:".Length);
 			if (MainMenu.Instance != null && !MainMenu.Instance.GameStarted) {
 				if (target == "home") {
-					MainMenu.MoveToQueued = global::MainMenu.MenuMode.Default;
+					MainMenu.MoveToQueued = MainMenu.MenuMode.Default;
 				}
                 else if (target == "garage") {
-					MainMenu.MoveToQueued = global::MainMenu.MenuMode.Garage;
+					MainMenu.MoveToQueued = MainMenu.MenuMode.Garage;
 				}
                 else if (target == "shop") {
-                    MainMenu.MoveToQueued = global::MainMenu.MenuMode.Shop;
+                    MainMenu.MoveToQueued = MainMenu.MenuMode.Shop;
 				}
 			}
 		}
@@ -405,14 +405,14 @@ public class GameScene : MonoBehaviour
 		}
 	}
 
-	private static void ShowMessageBox(System.Collections.IDictionary mBox) {
-		if (mBox == null) {
+	private static void ShowMessageBox(System.Collections.IDictionary messageBox) {
+		if (messageBox == null) {
 			return;
 		}
 
-		string caption = (string) mBox["caption"];
-		string message = (string) mBox["message"];
-		System.Collections.IList list = (System.Collections.IList) mBox["buttons"];
+		string caption = (string) messageBox["caption"];
+		string message = (string) messageBox["message"];
+		System.Collections.IList list = (System.Collections.IList) messageBox["buttons"];
 		string[] buttons = new string[list.Count];
 		for (int i = 0; i < buttons.Length; i++) {
 			buttons[i] = (string) list[i];
@@ -420,11 +420,11 @@ public class GameScene : MonoBehaviour
 
 		if (buttons.Length > 0) {
 			string[] actions = new string[list.Count];
-			if (mBox.Contains("action")) {
-				actions[buttons.Length - 1] = mBox["action"] as string;
+			if (messageBox.Contains("action")) {
+				actions[buttons.Length - 1] = messageBox["action"] as string;
 			}
-			if (mBox.Contains("actions")) {
-				System.Collections.IList aList = (System.Collections.IList) mBox["actions"];
+			if (messageBox.Contains("actions")) {
+				System.Collections.IList aList = (System.Collections.IList) messageBox["actions"];
 				for (int i = 0; i < buttons.Length; i++) {
 					actions[i] = aList[i] as string;
 				}
@@ -451,31 +451,31 @@ public class GameScene : MonoBehaviour
 		}
 	}
 
-	private static void HandleActionDictString(string s) {
+	private static void HandleActionDictString(string jsonText) {
 		try {
-			Dictionary<string, object> json = s.dictionaryFromJson();
+			Dictionary<string, object> json = jsonText.dictionaryFromJson();
 			HandleActionDict(json);
 		}
 		catch (Exception) {
 		}
 	}
 
-	private static void HandleActionDict(System.Collections.IDictionary p) {
-		if (p == null) {
+	private static void HandleActionDict(System.Collections.IDictionary actionDict) {
+		if (actionDict == null) {
 			return;
 		}
 
 		try {
-			if (p.Contains("ads")) {
-				PlayerPrefs.SetString("ads", p["ads"].ToString());
+			if (actionDict.Contains("ads")) {
+				PlayerPrefs.SetString("ads", actionDict["ads"].ToString());
 			}
 
-			if (p.Contains("action")) {
-				InvokeAction(p["action"] as string);
+			if (actionDict.Contains("action")) {
+				InvokeAction(actionDict["action"] as string);
 			}
 
-			if (p.Contains("messageBox")) {
-				ShowMessageBox(p["messageBox"] as System.Collections.IDictionary);
+			if (actionDict.Contains("messageBox")) {
+				ShowMessageBox(actionDict["messageBox"] as System.Collections.IDictionary);
 			}
 		}
 		catch (Exception) {
@@ -518,15 +518,15 @@ public class GameScene : MonoBehaviour
 
 		UnityEngine.Cloud.Analytics.UnityAnalytics.StartSDK(GameScene.ksUnityAnalyticsId);
 		ReportSession();
-		UnityEngine.Cloud.Analytics.UnityAnalytics.CustomEvent("game.launch", (IDictionary<string, object>) null);
+		UnityEngine.Cloud.Analytics.UnityAnalytics.CustomEvent("game.launch", null);
 
 		GoogleIABManager.billingSupportedEvent += () => {
 			msInAppBillingSupported = true;
 			GoogleIAB.queryInventory (inAppProducts);
 		};
 
-		GoogleIABManager.billingNotSupportedEvent += (obj) => {
-			Debug.Log ("GoogleIAB: Billing not supported: " + obj);
+		GoogleIABManager.billingNotSupportedEvent += (error) => {
+			Debug.Log ("GoogleIAB: Billing not supported: " + error);
 		};
 
 		GoogleIABManager.queryInventorySucceededEvent += (purchases, skuInfos) => {
@@ -539,8 +539,8 @@ public class GameScene : MonoBehaviour
 			}
 		};
 
-		GoogleIABManager.queryInventoryFailedEvent += (obj) => {
-			Debug.Log ("GoogleIAB: Query inventory failed: " + obj);
+		GoogleIABManager.queryInventoryFailedEvent += (error) => {
+			Debug.Log ("GoogleIAB: Query inventory failed: " + error);
 		};
 
 		GoogleIABManager.purchaseSucceededEvent += (purchase) => {
@@ -561,8 +561,8 @@ public class GameScene : MonoBehaviour
 			Debug.Log ("GoogleIAB: Purchase failed: " + obj);
 		};
 
-		GoogleIABManager.consumePurchaseFailedEvent += (obj) => {
-			Debug.Log ("GoogleIAB: Consume purchase failed: " + obj);
+		GoogleIABManager.consumePurchaseFailedEvent += (error) => {
+			Debug.Log ("GoogleIAB: Consume purchase failed: " + error);
 		};
 
 		GoogleIAB.init (GameGlobals.googlePlayInAppBillingKey);
@@ -601,9 +601,9 @@ public class GameScene : MonoBehaviour
 			return;
 		}
 
-		SpawnPool[] pools = msPools.GetComponentsInChildren<SpawnPool>();
-		foreach (var pool in pools) {
-			pool.DespawnAll();
+		SpawnPool[] spawnPools = msPools.GetComponentsInChildren<SpawnPool>();
+		foreach (var spawnPool in spawnPools) {
+			spawnPool.DespawnAll();
 		}
 	}
 
@@ -617,11 +617,11 @@ public class GameScene : MonoBehaviour
 
 	void LogPurchase(string sku, decimal reportedPrice, string reportedCurrency, string receipt, string signature) {
 		try {
-			int priceInMicros = 0;
+			int priceInCents = 0;
 			string currency = inAppProductCurrencyForGA;
-			if (inAppProductPricesForGA.TryGetValue(sku, out priceInMicros)) {
+			if (inAppProductPricesForGA.TryGetValue(sku, out priceInCents)) {
 				if (reportedPrice == 0m || reportedCurrency == null) {
-					reportedPrice = priceInMicros / 100.0m;
+					reportedPrice = priceInCents / 100.0m;
 					reportedCurrency = inAppProductCurrencyForGA;
 				}
 				UnityEngine.Cloud.Analytics.UnityAnalytics.Transaction(sku, reportedPrice, reportedCurrency, receipt, signature);
@@ -700,7 +700,7 @@ public class GameScene : MonoBehaviour
 				LocalizationExtension.l("Error"),
 				LocalizationExtension.l("PurchaseValidationFailed"),
 				new string[] { LocalizationExtension.l("OK") },
-				(string obj) => {
+				(string btn) => {
 				});
 	}
 

@@ -409,7 +409,7 @@ public class MainMenu : MonoBehaviour {
             mousePos = Input.touches[0].position;
         }
 
-        float carHitRadiusSqr = 2.5f*2.5f;
+        float dynamiteHitRadiusSqr = 2.5f*2.5f;
         float buttonHitRadiusSqr = buttonHitRadius*buttonHitRadius;
         if (buyDynamiteButton.Checked) { // if button is checked, only checkbox is clickable
             if ((Input.GetMouseButtonUp(0) || (Input.touchCount > 0 && Input.touches[0].phase == TouchPhase.Ended))) {
@@ -420,13 +420,13 @@ public class MainMenu : MonoBehaviour {
                 RaycastHit hit;            
                 bool newState = false;            
                 if (Physics.Raycast(ray, out hit)) {
-                    newState = (buyDynamiteButton.transform.position - hit.point).sqrMagnitude < carHitRadiusSqr;
+                    newState = (buyDynamiteButton.transform.position - hit.point).sqrMagnitude < dynamiteHitRadiusSqr;
                 }
                 buyDynamiteButton.Checked = newState;                        
             }            
         }
 
-        bool okayToBeepToRaceOrSomething = Input.mousePosition.y > Screen.height*0.2f && Input.mousePosition.y < Screen.height*1f;
+        bool okayToBeepToRaceOrSomething = Input.mousePosition.y > Screen.height*0.2f && Input.mousePosition.y < Screen.height;
         if (pressed && !GameScene.InputBlocked && okayToBeepToRaceOrSomething) {
             Ray ray = Camera.main.ScreenPointToRay(mousePos);
             RaycastHit hit;
@@ -435,20 +435,20 @@ public class MainMenu : MonoBehaviour {
 
             if (Physics.Raycast(ray, out hit)) {
                 if (mMode == MenuMode.Garage) {
-                    ParkingSpace prokSpace = null;                
+                    ParkingSpace nearestSpace = null;                
                     float nearest = float.PositiveInfinity;
                     
                     foreach (ParkingSpace ps in mParkingSpaces) {
                         float dist = (ps.transform.position - hit.point).sqrMagnitude;
                         if (dist < nearest) {
                             nearest = dist;
-                            prokSpace = ps;
+                            nearestSpace = ps;
                         }
                     }
-                    if (prokSpace != null && nearest < carHitRadius * carHitRadius) {
+                    if (nearestSpace != null && nearest < carHitRadius * carHitRadius) {
                         UncheckAllCars();
-                        prokSpace.checkbox.SendMessage("SetChecked", true);
-                        mSelectedParkingSpace = prokSpace;                       
+                        nearestSpace.checkbox.SendMessage("SetChecked", true);
+                        mSelectedParkingSpace = nearestSpace;                       
                     }
                 } else if (mMode == MenuMode.Default) {
                     touchedArrow = true;
@@ -457,7 +457,7 @@ public class MainMenu : MonoBehaviour {
                     } else if (carDownBtn.gameObject.activeInHierarchy && (carDownBtn.position - hit.point).sqrMagnitude < buttonHitRadiusSqr  ) {
                         playerCar.gameObject.GetComponentInChildren<MaterialChanger>().StepMaterial(-1);
                     } else if ((buyDynamiteButton.transform.position - hit.point).sqrMagnitude < buttonHitRadiusSqr) {
-                        if ((buyDynamiteButton.transform.position - hit.point).sqrMagnitude < carHitRadiusSqr) {
+                        if ((buyDynamiteButton.transform.position - hit.point).sqrMagnitude < dynamiteHitRadiusSqr) {
                             buyDynamiteButton.Checked = true;
                         }
                     } else {
@@ -526,7 +526,7 @@ public class MainMenu : MonoBehaviour {
         }
         
         if (tapToRaceText != null) {
-            SimpleAnimation anim = tapToRaceText.GetComponentInChildren<SimpleAnimation>() as SimpleAnimation;
+            SimpleAnimation anim = tapToRaceText.GetComponentInChildren<SimpleAnimation>();
             if (anim != null) { anim.Active = false; }
         
             yield return new WaitForSeconds(0.75f);
@@ -642,18 +642,18 @@ public class MainMenu : MonoBehaviour {
             
             // Show buttons on main screen
             if (mMode == MenuMode.Default && !StartQueued && PlayerData.Instance.GameTime.TotalValue > 0L) {
-                float garWidth = 8 * scale;
-                float garX = garWidth + buttonWidth + 2*scale;
+                float garageButtonX = 8 * scale;
+                float garX = garageButtonX + buttonWidth + 2*scale;
 
-                if (GUI.Button(new Rect(garWidth, bottomY, buttonWidth, buttonHeight), String.Empty, carButton)) {
+                if (GUI.Button(new Rect(garageButtonX, bottomY, buttonWidth, buttonHeight), String.Empty, carButton)) {
                     MoveToGarage();
                 }
                 
-                float goWidth = (Screen.width - 8*scale - buttonWidth);
-                float goX = goWidth - 2*scale;
+                float raceButtonX = (Screen.width - 8*scale - buttonWidth);
+                float goX = raceButtonX - 2*scale;
                                 
                 // Start button
-                if (GUI.Button(new Rect(goWidth, bottomY, buttonWidth, buttonHeight), String.Empty, raceButton)) {
+                if (GUI.Button(new Rect(raceButtonX, bottomY, buttonWidth, buttonHeight), String.Empty, raceButton)) {
                     if (!mTransitioning) {
                         StartGame();
                     }
@@ -665,8 +665,7 @@ public class MainMenu : MonoBehaviour {
 
                 float trophyX = Mathf.Lerp(garX, goX, 0.75f) - buttonWidth*0.5f;
 
-                GUIStyle style = trophyButtonGPG;
-                if (GUI.Button(new Rect(trophyX, bottomY, buttonWidth, buttonHeight), String.Empty, style)) {
+                if (GUI.Button(new Rect(trophyX, bottomY, buttonWidth, buttonHeight), String.Empty, trophyButtonGPG)) {
                     GameScene.ShowLeaderboards();
                 }                   
             }
@@ -809,21 +808,21 @@ public class MainMenu : MonoBehaviour {
                 guiStyle.normal.textColor = Color.white;
                 guiStyle.fontSize = Mathf.RoundToInt(20*scale);
                 
-                string label = PlayerData.Instance.Coins.TotalValue.ToString();
-                var coinWidth = guiStyle.CalcSize(new GUIContent(label)).x;            
+                string coinsText = PlayerData.Instance.Coins.TotalValue.ToString();
+                var coinWidth = guiStyle.CalcSize(new GUIContent(coinsText)).x;            
                 float x = Screen.width;
             
                 GUI.DrawTexture(new Rect(x - 32*scale - coinWidth, 8*scale, 192*scale, 24*scale), roundedCorners);            
                 GUI.DrawTexture(new Rect(x-21*scale, 12*scale, 16*scale, 16*scale), coinTexture);                            
                 guiStyle.alignment = TextAnchor.MiddleRight;
-                GUI.Label(new Rect(x-152*scale, 11*scale, 128*scale, 16*scale), label , guiStyle);
+                GUI.Label(new Rect(x-152*scale, 11*scale, 128*scale, 16*scale), coinsText , guiStyle);
             
-                string label2 = PlayerData.Instance.Dynamite.Count.ToString();
-                var dynWidth = guiStyle.CalcSize(new GUIContent(label2)).x;
+                string dynamiteText = PlayerData.Instance.Dynamite.Count.ToString();
+                var dynWidth = guiStyle.CalcSize(new GUIContent(dynamiteText)).x;
                 GUI.DrawTexture(new Rect(30*scale + dynWidth - 192*scale, 8*scale, 192*scale, 24*scale), roundedCorners);            
                 GUI.DrawTexture(new Rect(2*scale, 9*scale, 20*scale, 20*scale), dynamiteTexture);                                           
                 guiStyle.alignment = TextAnchor.MiddleLeft;
-                GUI.Label(new Rect(22*scale, 11*scale, 128*scale, 16*scale), label2, guiStyle);
+                GUI.Label(new Rect(22*scale, 11*scale, 128*scale, 16*scale), dynamiteText, guiStyle);
             }            
         }
     }

@@ -192,14 +192,14 @@ public class PauseMenu : MonoBehaviour {
 		}
 		
 		buttonStyle.fontSize = Mathf.RoundToInt(20 * vscale);
-		float bs = 56 * vscale;
-		float bh = bs * 2.75f;
+		float buttonHeight = 56 * vscale;
+		float buttonWidth = buttonHeight * 2.75f;
 		
-		by = Screen.height - bs - (64 * vscale * 0.05f);
-		float prevBy = Screen.height + bs;
+		by = Screen.height - buttonHeight - (64 * vscale * 0.05f);
+		float prevBy = Screen.height + buttonHeight;
 		by = Mathf.Lerp(prevBy, by, s);
 		
-		float bx = Screen.width - bh - 8 * vscale;
+		float bx = Screen.width - buttonWidth - 8 * vscale;
 		
 		playButton.fontStyle = FontStyle.Bold;
 		playButton.fontSize = Mathf.RoundToInt(26 * vscale);
@@ -207,18 +207,18 @@ public class PauseMenu : MonoBehaviour {
 		playButton.normal.textColor = Color.white;
 		playButton.active.textColor = Color.white;
 
-		if (GUI.Button(new Rect(bx, by, bh, bs), "Continue".l(), playButton)) {
+		if (GUI.Button(new Rect(bx, by, buttonWidth, buttonHeight), "Continue".l(), playButton)) {
 			Close();
 		}
 
-		bh = bs * 1.25f;
-		if (GUI.Button(new Rect(8 * vscale, by, bh, bs), "", homeButton)) {
+		buttonWidth = buttonHeight * 1.25f;
+		if (GUI.Button(new Rect(8 * vscale, by, buttonWidth, buttonHeight), "", homeButton)) {
 			exitOnClose = true;
 			Close();
 		}
 
 		// Centres the trophy button in the gap between the home and Continue buttons.
-		if (GUI.Button(new Rect((8 * vscale + bh + bx - bh) * 0.5f, by, bh, bs), "", trophyButton)) {
+		if (GUI.Button(new Rect((8 * vscale + buttonWidth + bx - buttonWidth) * 0.5f, by, buttonWidth, buttonHeight), "", trophyButton)) {
 			GameScene.ShowLeaderboards();
 		}
 

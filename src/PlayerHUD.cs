@@ -18,8 +18,8 @@ public class PlayerHUD : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
-		float fwidth = (float)Screen.width / 320.0f;
-		guiStyle.fontSize = Mathf.RoundToInt((float)guiStyle.fontSize * fwidth);
+		float fPixelWidth = Screen.width / 320.0f;
+		guiStyle.fontSize = Mathf.RoundToInt(guiStyle.fontSize * fPixelWidth);
 	}
 
 	void OnGUI()
