@@ -207,15 +207,10 @@ public class PlayerData : ScriptableObject
 		// Initialize player data
 		var privateInstanceFields = typeof(PlayerData).GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
 		var publicInstanceFields = typeof(PlayerData).GetFields();
-		var longType = typeof(ReactiveProperty<long>);
-		var intType = typeof(ReactiveProperty<int>);
-		var boolType = typeof(ReactiveProperty<bool>);
-		var stringArrayType = typeof(ReactiveProperty<string[]>);
-		var stringType = typeof(ReactiveProperty<string>);
 		var balanceType = typeof(PlayerBalance);
 		var statisticType = typeof(PlayerStatistic);
 		var valueType = typeof(PlayerValue);
-		var collectableType = typeof(PlayerStackableItem);
+		var stackableItemType = typeof(PlayerStackableItem);
 		var syncStrategyType = typeof(SyncStrategyAttribute);
 		
 		var privateInstanceFieldsDict = new Dictionary<string, FieldInfo>();
@@ -257,8 +252,8 @@ public class PlayerData : ScriptableObject
 						defaultValue = privateInstanceField.GetValue(this);
 					}
 				}
-				PlayerStatistic balance = new PlayerStatistic(mDataContainer, publicInstanceField.Name, defaultValue != null ? (int)defaultValue : 0);
-				publicInstanceField.SetValue(this, balance);
+				PlayerStatistic statistic = new PlayerStatistic(mDataContainer, publicInstanceField.Name, defaultValue != null ? (int)defaultValue : 0);
+				publicInstanceField.SetValue(this, statistic);
 			}
 			else if (publicInstanceField.FieldType == valueType && mDataContainer != null)
 			{
@@ -279,10 +274,10 @@ public class PlayerData : ScriptableObject
 				{
 					syncStrategy = ((SyncStrategyAttribute)syncStrategyAttributes[0]).strategy;
 				}
-				PlayerValue balance = new PlayerValue(mDataContainer, publicInstanceField.Name, defaultValue != null ? (double)defaultValue : 0.0, syncStrategy);
-				publicInstanceField.SetValue(this, balance);
+				PlayerValue playerValue = new PlayerValue(mDataContainer, publicInstanceField.Name, defaultValue != null ? (double)defaultValue : 0.0, syncStrategy);
+				publicInstanceField.SetValue(this, playerValue);
 			}
-			else if (publicInstanceField.FieldType == collectableType && mDataContainer != null)
+			else if (publicInstanceField.FieldType == stackableItemType && mDataContainer != null)
 			{
 				FieldInfo privateInstanceField;
 				object defaultValue = null;
@@ -293,8 +288,8 @@ public class PlayerData : ScriptableObject
 						defaultValue = privateInstanceField.GetValue(this);
 					}
 				}
-				PlayerStackableItem balance = new PlayerStackableItem(mDataContainer, publicInstanceField.Name, defaultValue != null ? (int)defaultValue : 0);
-				publicInstanceField.SetValue(this, balance);
+				PlayerStackableItem stackableItem = new PlayerStackableItem(mDataContainer, publicInstanceField.Name, defaultValue != null ? (int)defaultValue : 0);
+				publicInstanceField.SetValue(this, stackableItem);
 			}
 		}
 		

@@ -277,12 +277,12 @@ public class PlayerDataContainer
         // For each currency with purchases, the newest purchases are undone one by one until the
         // currency total is no longer negative. Each undo adds a matching negative-quantity
         // transaction and credits its cost back. For example, a total of -30 with newest purchases
-        // of 2 × 10 and then 1 × 25 undoes both, and s becomes 45.
+        // of 2 × 10 and then 1 × 25 undoes both, and refund becomes 45.
         foreach (var group in validTx.Concat(stackTxAdjust).Where(tx => tx.price > 0).GroupBy(tx => tx.balanceId)) {
             PlayerBalance b;
             if (!string.IsNullOrEmpty(group.Key) && mBalances.TryGetValue(group.Key, out b)) {
                 var finalBalance = b.TotalValue;
-                long s = 0;
+                long refund = 0;
                 foreach (var x in
                     (
                         from t in @group
@@ -292,14 +292,14 @@ public class PlayerDataContainer
                     )
                 )
                 {
-                    if (finalBalance + s >= 0) {
+                    if (finalBalance + refund >= 0) {
                         break;
                     }
                     var q = x.quantity;
                     if (q <= 0) {
                         continue;
                     }
-                    s = s + q * x.price;
+                    refund = refund + q * x.price;
                     stackRes.Add(new ItemTransaction {
                         txId = ItemTransaction.NewTransactionId(),
                         itemId = x.itemId,
@@ -310,8 +310,8 @@ public class PlayerDataContainer
                         deviceId = mDeviceId,
                     });
                 }
-                if (s > 0) {
-                    b.CreditAmount(s);
+                if (refund > 0) {
+                    b.CreditAmount(refund);
                 }
             }
         }
@@ -628,11 +628,11 @@ public class PlayerDataContainer
             if (buffer == null) {
                 return false;
             }
-            var zipedUncompressedSize = CLZF2.Decompress(buffer);
-            if (zipedUncompressedSize == null) {
+            var uncompressedBytes = CLZF2.Decompress(buffer);
+            if (uncompressedBytes == null) {
                 return false;
             }
-            var dataString = System.Text.Encoding.UTF8.GetString(zipedUncompressedSize);
+            var dataString = System.Text.Encoding.UTF8.GetString(uncompressedBytes);
             // The payload is a flat, comma-separated list of key and value pairs. Entry values are
             // Base64 encoded, so their own commas do not split the list. A trailing unpaired
             // element is ignored.
@@ -828,14 +828,14 @@ public class PlayerDataContainer
     
     public CloudSave SaveToLocalStorage()
     {
-        var clsv = new CloudSave();
+        var save = new CloudSave();
         
         try {
             var dataBytes = SaveToBinary();
             var dataString = System.String.Empty;
             if (dataBytes != null && dataBytes.Length > 0) {
                 dataString = System.Convert.ToBase64String(dataBytes);
-                clsv.SetData(dataBytes, dataString);
+                save.SetData(dataBytes, dataString);
             }
 
             // An empty string is written when saving fails, which makes the next
@@ -846,7 +846,7 @@ public class PlayerDataContainer
             Debug.LogException(exc);
         }
         
-        return clsv;
+        return save;
     }
 
     public CloudSave SyncWithLocalStorage()

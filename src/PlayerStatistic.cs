@@ -96,8 +96,7 @@ public class PlayerStatistic : IPlayerDataEntry {
 	/// </summary>
 	private Bucket GetActiveBucket(string bucketId) {
 		if (bucketId == null) {
-			Bucket bucket = CreateOrGetBucket(mContainer.deviceId, 0L, 0L);
-			return bucket;
+			return CreateOrGetBucket(mContainer.deviceId, 0L, 0L);
 		} else {
 			Bucket bucket = GetBucket(bucketId);
 			if (bucket == null) {
@@ -201,8 +200,7 @@ public class PlayerStatistic : IPlayerDataEntry {
 		for (int i = 0; i + 1 < parts.Length; i += 2) {
 			try {
 				string bucketId = parts[i + 0];
-				string base64 = parts[i + 1];
-				byte[] source = Convert.FromBase64String(base64);
+				byte[] source = Convert.FromBase64String(parts[i + 1]);
 				// Entries shorter than 16 bytes or with negative credits are ignored; each bad
 				// pair is logged and skipped alone.
 				if (source.Length >= 16) {

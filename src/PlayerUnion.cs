@@ -82,8 +82,7 @@ public class PlayerUnion : IPlayerDataEntry {
 	/// </summary>
 	private Bucket GetActiveBucket(string bucketId) {
 		if (bucketId == null) {
-			Bucket bucket = CreateOrGetBucket(mContainer.deviceId, 0L);
-			return bucket;
+			return CreateOrGetBucket(mContainer.deviceId, 0L);
 		} else {
 			Bucket bucket = GetBucket(bucketId);
 			if (bucket == null) {
@@ -205,9 +204,9 @@ public class PlayerUnion : IPlayerDataEntry {
 		// load.
 		for (int i = 0; i < parts.Length; i++) {
 			try {
-				string[] bucket = parts[i].Split(';');
-				if (bucket.Length >= 2) {
-					_UpdateBucket(bucket);
+				string[] bucketFields = parts[i].Split(';');
+				if (bucketFields.Length >= 2) {
+					_UpdateBucket(bucketFields);
 				}
 			} catch (Exception e) {
 				Debug.LogException(e);
