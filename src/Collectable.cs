@@ -103,13 +103,13 @@ public class Collectable : MonoBehaviour
             return;
 
         // first, check if this is a player player car.
-        PlayerCar play = other.GetComponent<PlayerCar>();
+        PlayerCar player = other.GetComponent<PlayerCar>();
         // Only objects carrying a PlayerCar component collect; traffic cars pass through.
-        if (play == null)
+        if (player == null)
             return; // other cars are not allowed to collect any collectables
 
         // send a message to anybody listening
-        gameObject.SendMessage("OnCollected", play, SendMessageOptions.DontRequireReceiver);
+        gameObject.SendMessage("OnCollected", player, SendMessageOptions.DontRequireReceiver);
 
         // and mark as collected
         DoCollect();

@@ -422,11 +422,11 @@ public class PlayerCar : MonoBehaviour {
 
 		
 		if (car.HasCrashed && crashGameMode) {
-			float restSpeed = rigidbody.velocity.sqrMagnitude;
+			float sqrSpeed = rigidbody.velocity.sqrMagnitude;
 			
 			// The car counts as at rest once its speed stays below mRestVel (2) for over
 			// mRestMinTime (2 s).
-			if (restSpeed >= mRestVel * mRestVel) {
+			if (sqrSpeed >= mRestVel * mRestVel) {
 				mRestCounter = 0;
 			} else {
 				mRestCounter += Time.deltaTime;

@@ -92,29 +92,29 @@ public class RawTiledImage : MaskableGraphic {
 			// it is the full 0..1 rect.
 			m_UVRect = new Rect(0, 0, uvSize.x, uvSize.y);
 			
-			var padding = Vector4.zero;
+			var corners = Vector4.zero;
 			int w = Mathf.RoundToInt(tex.width * this.uvRect.width);
 			int h = Mathf.RoundToInt(tex.height * this.uvRect.height);
 			// For an even w, z comes out as 1. For an odd w it is w/(w+1), for example 5/6.
-			float oddX = ((w & 1) == 0) ? w : w + 1;
-			float oddY = ((h & 1) == 0) ? h : h + 1;
-			padding.x = 0;
-			padding.y = 0;
-			padding.z = w / oddX;
-			padding.w = h / oddY;
+			float evenW = ((w & 1) == 0) ? w : w + 1;
+			float evenH = ((h & 1) == 0) ? h : h + 1;
+			corners.x = 0;
+			corners.y = 0;
+			corners.z = w / evenW;
+			corners.w = h / evenH;
 
 			// Offsetting the 0..1 corners by the pivot and scaling by the rect size gives
 			// pivot-relative local positions. With pivot 0.5 and width 200, x runs from -100 to
 			// 100.
-			padding.x -= this.rectTransform.pivot.x;
-			padding.y -= this.rectTransform.pivot.y;
-			padding.z -= this.rectTransform.pivot.x;
-			padding.w -= this.rectTransform.pivot.y;
+			corners.x -= this.rectTransform.pivot.x;
+			corners.y -= this.rectTransform.pivot.y;
+			corners.z -= this.rectTransform.pivot.x;
+			corners.w -= this.rectTransform.pivot.y;
 
-			padding.x *= rectTransform.rect.width;
-			padding.y *= rectTransform.rect.height;
-			padding.z *= rectTransform.rect.width;
-			padding.w *= rectTransform.rect.height;
+			corners.x *= rectTransform.rect.width;
+			corners.y *= rectTransform.rect.height;
+			corners.z *= rectTransform.rect.width;
+			corners.w *= rectTransform.rect.height;
 
 			vbo.Clear();
 
@@ -122,22 +122,22 @@ public class RawTiledImage : MaskableGraphic {
 
 			// Corners are added bottom-left, top-left, top-right, bottom-right, each with the UV
 			// of the same corner.
-			vert.position = new Vector2(padding.x, padding.y);
+			vert.position = new Vector2(corners.x, corners.y);
 			vert.uv0 = new Vector2(m_UVRect.xMin, m_UVRect.yMin);
 			vert.color = color;
 			vbo.Add(vert);
 
-			vert.position = new Vector2(padding.x, padding.w);
+			vert.position = new Vector2(corners.x, corners.w);
 			vert.uv0 = new Vector2(m_UVRect.xMin, m_UVRect.yMax);
 			vert.color = color;
 			vbo.Add(vert);
 
-			vert.position = new Vector2(padding.z, padding.w);
+			vert.position = new Vector2(corners.z, corners.w);
 			vert.uv0 = new Vector2(m_UVRect.xMax, m_UVRect.yMax);
 			vert.color = color;
 			vbo.Add(vert);
 
-			vert.position = new Vector2(padding.z, padding.y);
+			vert.position = new Vector2(corners.z, corners.y);
 			vert.uv0 = new Vector2(m_UVRect.xMax, m_UVRect.yMin);
 			vert.color = color;
 			vbo.Add(vert);
