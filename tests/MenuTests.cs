@@ -4,7 +4,7 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// The main menu, garage, shop and back key of the example's scene, tapped as a phone taps (issue 5).
+// The main menu, garage, shop and back key of the example's scene, tapped as a phone taps.
 public class MenuTests {
 	static readonly Vector3 HomeCam = new Vector3(22f, 4.5f, -34f), GarageCam = new Vector3(12f, 16f, -82f), StoreCam = new Vector3(12f, 8f, -128f);
 

@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The race of the example's scene (issue 3) and the road, lane and pool rules it rests on.
+// The race of the example's scene and the road, lane and pool rules it rests on.
 public class RaceTests
 {
 	static Autobahn Ab { get { return Autobahn.Instance; } }

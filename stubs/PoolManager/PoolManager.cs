@@ -85,7 +85,7 @@ public class SpawnPool : MonoBehaviour
 			}
 		}
 		if (inst == null) {
-			var go = (GameObject) Object.Instantiate(prefab.gameObject, pos, rot);
+			var go = Object.Instantiate(prefab.gameObject, pos, rot);
 			inst = go.transform;
 			inst.name = prefab.name + (++mInstanceCount).ToString("000");
 			inst.parent = transform;
